@@ -1,0 +1,79 @@
+using UnityEngine;
+
+public class MusicPlatformMover : MonoBehaviour 
+{
+	Vector3 targetPos, startPosition, vel;
+
+	public float SmoothTime = 0.08f;
+
+	Renderer rnd;
+
+	float prev;
+
+	void Start()
+	{
+		startPosition = transform.localPosition;
+	}
+
+	void Update()
+	{
+		if (MusicVisualizer.MusicVisualValue != prev)
+		{
+			prev = MusicVisualizer.MusicVisualValue;
+
+			targetPos = startPosition;
+			targetPos.y = startPosition.y + prev;
+			float rnd = MusicVisualizer.RandomHeight;
+			if (rnd != 0f)
+			{
+				targetPos.y += Random.Range(-rnd, rnd);
+			}
+		}
+
+		transform.localPosition = Vector3.SmoothDamp(transform.localPosition, targetPos, ref vel, SmoothTime);
+	}
+
+    bool isVisible;
+
+	void OnBecameVisible()
+	{
+        if (isVisible)
+            return;
+
+        if (enabled)
+        {
+            MusicVisualizer.VisibleMusicPlatformsCount++;
+            isVisible = true;
+        }
+	}
+
+	void OnBecameInvisible()
+	{
+        if (isVisible)
+        {
+            MusicVisualizer.VisibleMusicPlatformsCount--;
+            if (MusicVisualizer.VisibleMusicPlatformsCount < 0)
+            {
+                MusicVisualizer.VisibleMusicPlatformsCount = 0;
+            }
+
+            isVisible = false;
+        }
+	}
+
+	void OnDisable()
+	{
+		OnBecameInvisible();
+	}
+
+	void OnEnable()
+	{
+		if (!rnd)
+			rnd = GetComponent<Renderer>();
+
+		if (rnd && rnd.isVisible)
+		{
+			OnBecameVisible();
+		}
+	}
+}
