@@ -1297,7 +1297,7 @@ public class UIController : MonoBehaviour
 		ui_tutorial.gameObject.SetActive(true);
 
 		string animName = string.Empty;
-		if (type == TutorialType.SWIPE_LEFT)
+		if (type == TutorialType.SwipeLeft)
 		{
 			animName = "TutorialSwipeLeft";
 		}

@@ -424,7 +424,7 @@ public class UICollection : MonoBehaviour
 						cryPanel.transform.localPosition = crystalPanelPrefab.transform.localPosition;
 						cryPanel.transform.rotation = page.transform.rotation;
 						cryPanel.transform.localScale = crystalPanelPrefab.transform.localScale;
-						cryPanel.Init(skin,skip_ads:true);
+						cryPanel.Init(skin,noanim:true);
 					}
 
 					nextSkinIndex++;

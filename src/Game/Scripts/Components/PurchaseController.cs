@@ -97,7 +97,7 @@ public class PurchaseController : MonoBehaviour
 			GameController.Instance.skinsController.UnlockSkin(unlockedSkin.ID);
 
 			StartCoroutine(Timer.Start(1f, false, delegate () {
-				GamecenterController.Instance.ReportAchievment(unlockedSkin.AchievementIds);
+				GamecenterController.Instance.ReportAchievment(unlockedSkin.AchievementIds, 100f);
 			}));
 
 			if (!restored) {

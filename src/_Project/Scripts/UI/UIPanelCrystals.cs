@@ -37,9 +37,9 @@ public class UIPanelCrystals : MonoBehaviour
         if (noanim)
             waitingUnlocks = 0;
         else
-            waitingUnlocks = _skin.CollectedCrystalsMax - _skin.CollectedCrystalsBefore;
+            waitingUnlocks = (int)_skin.CollectedCrystalsMax - (int)_skin.CollectedCrystalsBefore;
 
-        unlockedBefore = _skin.CollectedCrystalsMax - waitingUnlocks;
+        unlockedBefore = (int)_skin.CollectedCrystalsMax - waitingUnlocks;
         _skin.CollectedCrystalsBefore = _skin.CollectedCrystalsMax;
 
         unlocksStatIndex = unlockedBefore;

@@ -104,7 +104,7 @@ public class PlatformBridgeDiscrete : PlatformBase
         if (empty != null) empty.AutoSetup();
         if (player)
         {
-            player.MoveToCol(Col, snap: false, jump: false, force: true, smooth: true);
+            player.MoveToCol(Col, doanim: false);
         }
         rg.velocity = (parentRow.Platforms[newCol].transform.position -
                              transform.position).normalized * Speed;

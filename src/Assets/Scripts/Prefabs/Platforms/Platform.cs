@@ -165,7 +165,7 @@ public class Platform : PlatformBase
 									if (TargetRiseHeightIndex > 0)
 												StartRising (RisingDistanceOffset);
 
-									SfxController.PlaySound (RisedSounds, AudioSrc, firstInstance: true);
+									SfxController.PlaySound (RisedSounds, AudioSrc, interrupt: false);
 						} else if (targetIndex < 0) {
 									gameObject.SetActive (false);
 									CurrentHeightIndex = targetIndex;

@@ -29,8 +29,8 @@ public class PlatformAccelerator : PlatformBase {
 						if (Acceleration < 0f)
 									Visual.transform.Rotate (0, 180, 0);
 			
-						rnd1.material = GameController.Instance.player.env == TileEnvironment.Night ? mat1_night : mat1_day;
-						rnd2.material = GameController.Instance.player.env == TileEnvironment.Night ? mat2_night : mat2_day;
+						rnd1.material = GameController.Instance.player.NightMode ? mat1_night : mat1_day;
+						rnd2.material = GameController.Instance.player.NightMode ? mat2_night : mat2_day;
 			}
 
 			void OnTriggerEnter (Collider coll)

@@ -56,7 +56,7 @@ public class UIAnimationEventsProxy : MonoBehaviour {
 	public void OnLevelCompleteToCollectionEnded() {
 		uiController.anim.Play("UILevelCompleteToCollection2");
 
-		uiController.OnCollectionClick(isFromLevelFail:true);
+		uiController.OnCollectionClick(levelComplete:true);
 	}
 
 	public void OnCollectionToSkinPageEnded() {

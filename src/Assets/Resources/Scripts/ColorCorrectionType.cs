@@ -1,0 +1,7 @@
+public enum ColorCorrectionType
+{
+	None,
+	Custom,
+	BW,
+	Sepia
+}

@@ -1,0 +1,8 @@
+public enum EnvironmentType
+{
+	Default,
+	Day,
+	Sunset,
+	Moon,
+	Underwater
+}

@@ -1,0 +1,12 @@
+public enum Directions
+{
+    None,
+    UpLeft,
+    UpForward,
+    RightVertical,
+    RightHorizontal,
+    ForwardVertical,
+    ForwardHorizontal,
+    LeftVertical,
+    LeftHorizontal
+}

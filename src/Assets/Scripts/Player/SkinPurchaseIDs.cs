@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class SkinPurchaseIDs
+{
+    public string AndroidPurchaseID = "";
+    public string IOSPurchaseID = "";
+}

@@ -1,0 +1,8 @@
+// UI key lbl_rarity_<lower>
+public enum SkinRarity
+{
+    Common,
+    Rare,
+    Epic,
+    Legendary
+}

@@ -1,0 +1,5 @@
+public enum TutorialType
+{
+    SwipeLeft,
+    SwipeRight
+}
