@@ -256,6 +256,9 @@ public class SkinsManager : MonoBehaviour
 	}
 
 	public void UnloadPlayerPrefabs() {
+		// the hidden copies stay: GameSession's main/current skin are copies, and FindSkinByID, LockedSkinsCount,
+		// SaveSkinCrystals and PurchaseController read playerPrefabs later; only the loaded assets are let go
+		GameController.Instance.CleanResources ();
 	}
 
 	public Player FindSkinByID (int id) {
