@@ -199,7 +199,7 @@ namespace UnityEngine
 
         static bool IsUserSerializable(Type t)
         {
-            return t.IsSerializable && !t.IsGenericType && !t.IsAbstract && t.Assembly == typeof(Cloner).Assembly
+            return t.IsSerializable && !t.IsArray && !t.IsGenericType && !t.IsAbstract && t.Assembly == typeof(Cloner).Assembly
                 && !typeof(Delegate).IsAssignableFrom(t);
         }
 

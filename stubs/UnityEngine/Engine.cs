@@ -158,6 +158,27 @@ namespace UnityEngine
             return true;
         }
 
+        // an inspector-wired call: the method with one parameter gets the wired argument (or its default)
+        internal static void CallPersistent(Component c, string method, object arg)
+        {
+            var m = Messages.Find(c.GetType(), method, true);
+            if (m == null)
+            {
+                Debug.LogError("Missing method " + method + " on " + c.GetType().Name);
+                return;
+            }
+            var ps = m.GetParameters();
+            if (ps.Length == 1 && arg == null && ps[0].HasDefaultValue) arg = ps[0].DefaultValue;
+            try
+            {
+                m.Invoke(c, ps.Length == 0 ? null : new[] { arg });
+            }
+            catch (TargetInvocationException e)
+            {
+                Report(e.InnerException ?? e);
+            }
+        }
+
         internal static bool SendMessage(GameObject go, string method, object arg)
         {
             bool received = false;

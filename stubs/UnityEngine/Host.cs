@@ -177,6 +177,14 @@ namespace UnityStandIn
             Input.button = pressed;
         }
 
+        // a tap on an object's collider: the messages Unity's input sends to it
+        public static void Tap(GameObject go)
+        {
+            Engine.SendMessage(go, "OnMouseDown", null);
+            Engine.SendMessage(go, "OnMouseUp", null);
+            Engine.SendMessage(go, "OnMouseUpAsButton", null);
+        }
+
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed) Input.keys.Add(key); else Input.keys.Remove(key);
@@ -215,10 +223,10 @@ namespace UnityStandIn
             return new AudioClip { name = name, clipLength = length };
         }
 
-        // an inspector-wired listener: calls target.method when the event is invoked
-        public static void Wire(UnityEvent ev, Component target, string method)
+        // an inspector-wired listener: calls target.method (with the wired argument) when the event is invoked
+        public static void Wire(UnityEvent ev, Component target, string method, object argument = null)
         {
-            ev.persistent.Add(new KeyValuePair<Object, string>(target, method));
+            ev.persistent.Add(new PersistentCall { target = target, method = method, argument = argument });
         }
 
         public static bool QuitRequested

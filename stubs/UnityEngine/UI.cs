@@ -9,10 +9,18 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
+    // a listener wired in the inspector: target, method and its one optional argument
+    internal class PersistentCall
+    {
+        public Object target;
+        public string method;
+        public object argument;
+    }
+
     public class UnityEvent : IEngineCloneable
     {
         [NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
-        internal List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
+        internal List<PersistentCall> persistent = new List<PersistentCall>();
 
         public void AddListener(UnityAction call)
         {
@@ -23,8 +31,8 @@ namespace UnityEngine.Events
         {
             foreach (var p in persistent.ToArray())
             {
-                var c = p.Key as Component;
-                if (c) Engine.Call(c, p.Value, null);
+                var c = p.target as Component;
+                if (c) Engine.CallPersistent(c, p.method, p.argument);
             }
             foreach (var l in listeners.ToArray())
             {
@@ -37,7 +45,7 @@ namespace UnityEngine.Events
             var copy = (UnityEvent)Activator.CreateInstance(GetType());
             foreach (var p in persistent)
             {
-                copy.persistent.Add(new KeyValuePair<Object, string>(Cloner.Map(p.Key, map), p.Value));
+                copy.persistent.Add(new PersistentCall { target = Cloner.Map(p.target, map), method = p.method, argument = p.argument });
             }
             return copy;
         }

@@ -17,6 +17,7 @@ public class SocketClient
 {
 
   private static byte[] response;
+  public static string NtpHost = "pool.ntp.org";
 
   private static ManualResetEvent connectDone = new ManualResetEvent(false);
   private static ManualResetEvent sendDone = new ManualResetEvent(false);
@@ -95,7 +96,7 @@ public class SocketClient
   {
     try
     {
-      ResolveDns("pool.ntp.org", 1000);
+      ResolveDns(NtpHost, 1000);
     }
     catch (Exception e)
     {

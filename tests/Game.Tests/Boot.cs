@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+
+// boots the example's scene -- the program as the game joins it -- in a temp save folder
+static class Boot
+{
+    public static Session Fresh()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "runner-tests", Guid.NewGuid().ToString("N"));
+        return new Session(dir, true);
+    }
+
+    // the next start of the game on the same device
+    public static Session Again(Session before)
+    {
+        before.Quit();
+        return new Session(before.SaveFolder, false);
+    }
+
+    // from the first screen through the claw machine to the first skin (the tutorial skin), ready to play
+    public static Session WithFirstSkin()
+    {
+        var s = Fresh();
+        s.Do("click btn_first_play");
+        s.Do("wait 4");
+        return s;
+    }
+}
