@@ -53,7 +53,8 @@ public class Session
         Host.DefineTags("Player", "Platform", "DeathTrigger", "PlayerTrigger", "CameraTrigger", "Coin", "MainCamera");
     }
 
-    // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT | show
+    // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT |
+    // app pause|resume | show
     public void Do(string command)
     {
         var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -79,6 +80,10 @@ public class Session
                 break;
             case "answer":
                 if (!BaseAndroidPopup.AnswerNewest(arg == "yes")) Console.WriteLine("no dialog is open");
+                Host.Frame();
+                break;
+            case "app":
+                Host.ApplicationPause(arg == "pause");
                 Host.Frame();
                 break;
             case "type":

@@ -177,6 +177,17 @@ namespace UnityStandIn
             Input.button = pressed;
         }
 
+        // the device sends the app to the background (true) or brings it back (false)
+        public static void ApplicationPause(bool paused)
+        {
+            foreach (var go in Engine.objects.ToArray())
+            {
+                if (!go.inScene || !go.activeInHierarchy) continue;
+                Engine.SendMessage(go, "OnApplicationFocus", !paused);
+                Engine.SendMessage(go, "OnApplicationPause", paused);
+            }
+        }
+
         // a tap on an object's collider: the messages Unity's input sends to it
         public static void Tap(GameObject go)
         {
