@@ -111,17 +111,7 @@ namespace UnityEngine
 
         internal static void UpdateAll()
         {
-            var list = new List<Animator>();
-            foreach (var go in Engine.objects)
-            {
-                if (!go.inScene || !go.activeInHierarchy) continue;
-                foreach (var c in go.components)
-                {
-                    var a = c as Animator;
-                    if (a != null && a.m_Enabled && a.current != null && !a.destroyed) list.Add(a);
-                }
-            }
-            foreach (var a in list)
+            foreach (var a in Engine.animators.ToArray())
             {
                 if (a.m_Enabled && a.current != null && !a.destroyed && a.gameObject.activeInHierarchy) a.Advance();
             }
@@ -251,21 +241,16 @@ namespace UnityEngine
         internal static void UpdateAll()
         {
             if (AudioListener.pause) return;
-            foreach (var go in Engine.objects)
+            foreach (var a in Engine.audioSources)
             {
-                if (!go.inScene || !go.activeInHierarchy) continue;
-                foreach (var c in go.components)
+                if (!a.playing || !a.m_Enabled || a.destroyed || !a.gameObject.activeInHierarchy) continue;
+                a.playTime += Time.unscaledDeltaTime;
+                if (a.clip == null || a.playTime >= a.clip.clipLength)
                 {
-                    var a = c as AudioSource;
-                    if (a == null || !a.playing || !a.m_Enabled) continue;
-                    a.playTime += Time.unscaledDeltaTime;
-                    if (a.clip == null || a.playTime >= a.clip.clipLength)
-                    {
-                        if (a.loop && a.clip != null && a.clip.clipLength > 0)
-                            a.playTime -= a.clip.clipLength;
-                        else
-                            a.Stop();
-                    }
+                    if (a.loop && a.clip != null && a.clip.clipLength > 0)
+                        a.playTime -= a.clip.clipLength;
+                    else
+                        a.Stop();
                 }
             }
         }

@@ -101,6 +101,7 @@ namespace UnityEngine
                 var clone = (Component)NewInstance(c.GetType());
                 clone.m_GameObject = go;
                 go.components.Add(clone);
+                Engine.Track(clone);
                 map[c] = clone;
             }
             foreach (var child in source.transform.children)

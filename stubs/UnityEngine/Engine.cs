@@ -30,8 +30,26 @@ namespace UnityEngine
             return go.inScene && !loading && !go.destroyed;
         }
 
+        // the scene's engine components, so that each frame visits only these
+        internal static List<Animator> animators = new List<Animator>();
+        internal static List<AudioSource> audioSources = new List<AudioSource>();
+        internal static List<Renderer> renderers = new List<Renderer>();
+        internal static List<Collider> colliders = new List<Collider>();
+        internal static List<Rigidbody> bodies = new List<Rigidbody>();
+
+        internal static void Track(Component c)
+        {
+            if (!c.gameObject.inScene) return;
+            if (c is Animator) animators.Add((Animator)c);
+            else if (c is AudioSource) audioSources.Add((AudioSource)c);
+            else if (c is Renderer) renderers.Add((Renderer)c);
+            else if (c is Collider) colliders.Add((Collider)c);
+            else if (c is Rigidbody) bodies.Add((Rigidbody)c);
+        }
+
         internal static void OnComponentAdded(Component c)
         {
+            Track(c);
             var mb = c as MonoBehaviour;
             if (mb == null || !Live(c.gameObject) || !c.gameObject.activeInHierarchy) return;
             Wake(mb);
@@ -218,6 +236,11 @@ namespace UnityEngine
                 anyDestroyed = false;
                 objects.RemoveAll(g => g.destroyed);
                 behaviours.RemoveAll(b => b.destroyed);
+                animators.RemoveAll(c => c.destroyed);
+                audioSources.RemoveAll(c => c.destroyed);
+                renderers.RemoveAll(c => c.destroyed);
+                colliders.RemoveAll(c => c.destroyed);
+                bodies.RemoveAll(c => c.destroyed);
             }
         }
 

@@ -147,14 +147,9 @@ namespace UnityEngine
         static List<Collider> Colliders()
         {
             var list = new List<Collider>();
-            foreach (var go in Engine.objects)
+            foreach (var c in Engine.colliders)
             {
-                if (!go.inScene || !go.activeInHierarchy) continue;
-                foreach (var c in go.components)
-                {
-                    var col = c as Collider;
-                    if (col != null && Usable(col)) list.Add(col);
-                }
+                if (Usable(c)) list.Add(c);
             }
             return list;
         }
@@ -162,44 +157,72 @@ namespace UnityEngine
         internal static void Step()
         {
             float dt = Time.fixedDeltaTime;
-            foreach (var go in Engine.objects.ToArray())
+            foreach (var rb in Engine.bodies.ToArray())
             {
-                if (!go.inScene || !go.activeInHierarchy) continue;
-                var rb = go.GetComponent<Rigidbody>();
-                if (rb != null) rb.Step(dt);
+                if (!rb.destroyed && rb.gameObject.activeInHierarchy) rb.Step(dt);
             }
             Contacts();
         }
 
+        const float Cell = 2f;
+
+        static long CellKey(int x, int y, int z)
+        {
+            return ((long)(x & 0x1FFFFF) << 42) | ((long)(y & 0x1FFFFF) << 21) | (long)(z & 0x1FFFFF);
+        }
+
+        // the pairs of overlapping colliders where one side has a rigidbody, found through a grid of cells
         static void Contacts()
         {
             var all = Colliders();
             var bounds = new Bounds[all.Count];
             var bodies = new Rigidbody[all.Count];
+            var grid = new Dictionary<long, List<int>>();
             for (int i = 0; i < all.Count; i++)
             {
                 bounds[i] = all[i].WorldBounds();
                 bodies[i] = all[i].attachedRigidbody;
+                Vector3 min = bounds[i].min, max = bounds[i].max;
+                for (int x = (int)Math.Floor(min.x / Cell); x <= (int)Math.Floor(max.x / Cell); x++)
+                    for (int y = (int)Math.Floor(min.y / Cell); y <= (int)Math.Floor(max.y / Cell); y++)
+                        for (int z = (int)Math.Floor(min.z / Cell); z <= (int)Math.Floor(max.z / Cell); z++)
+                        {
+                            List<int> cell;
+                            long key = CellKey(x, y, z);
+                            if (!grid.TryGetValue(key, out cell)) grid[key] = cell = new List<int>();
+                            cell.Add(i);
+                        }
             }
             var now = new Dictionary<long, bool>();
             var events = new List<KeyValuePair<string, Collider[]>>();
+            var seen = new HashSet<int>();
             for (int i = 0; i < all.Count; i++)
             {
                 if (bodies[i] == null) continue;
-                for (int j = 0; j < all.Count; j++)
-                {
-                    if (i == j || (bodies[j] != null && j < i) || bodies[i] == bodies[j]) continue;
-                    if (!bounds[i].Intersects(bounds[j])) continue;
-                    bool trigger = all[i].isTrigger || all[j].isTrigger;
-                    if (!trigger && bodies[i].isKinematic && (bodies[j] == null || bodies[j].isKinematic)) continue;
-                    long key = Key(all[i], all[j]);
-                    now[key] = trigger;
-                    bool was = touching.ContainsKey(key);
-                    if (trigger)
-                        events.Add(new KeyValuePair<string, Collider[]>(was ? "OnTriggerStay" : "OnTriggerEnter", new[] { all[i], all[j] }));
-                    else if (!was)
-                        events.Add(new KeyValuePair<string, Collider[]>("OnCollisionEnter", new[] { all[i], all[j] }));
-                }
+                seen.Clear();
+                Vector3 min = bounds[i].min, max = bounds[i].max;
+                for (int x = (int)Math.Floor(min.x / Cell); x <= (int)Math.Floor(max.x / Cell); x++)
+                    for (int y = (int)Math.Floor(min.y / Cell); y <= (int)Math.Floor(max.y / Cell); y++)
+                        for (int z = (int)Math.Floor(min.z / Cell); z <= (int)Math.Floor(max.z / Cell); z++)
+                        {
+                            List<int> cell;
+                            if (!grid.TryGetValue(CellKey(x, y, z), out cell)) continue;
+                            foreach (int j in cell)
+                            {
+                                if (!seen.Add(j)) continue;
+                                if (i == j || (bodies[j] != null && j < i) || bodies[i] == bodies[j]) continue;
+                                if (!bounds[i].Intersects(bounds[j])) continue;
+                                bool trigger = all[i].isTrigger || all[j].isTrigger;
+                                if (!trigger && bodies[i].isKinematic && (bodies[j] == null || bodies[j].isKinematic)) continue;
+                                long key = Key(all[i], all[j]);
+                                now[key] = trigger;
+                                bool was = touching.ContainsKey(key);
+                                if (trigger)
+                                    events.Add(new KeyValuePair<string, Collider[]>(was ? "OnTriggerStay" : "OnTriggerEnter", new[] { all[i], all[j] }));
+                                else if (!was)
+                                    events.Add(new KeyValuePair<string, Collider[]>("OnCollisionEnter", new[] { all[i], all[j] }));
+                            }
+                        }
             }
             var byKey = new Dictionary<long, Collider[]>();
             foreach (var old in touching)

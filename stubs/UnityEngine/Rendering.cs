@@ -241,19 +241,14 @@ namespace UnityEngine
         internal static void UpdateVisibility()
         {
             var changed = new List<Renderer>();
-            foreach (var go in Engine.objects.ToArray())
+            foreach (var r in Engine.renderers)
             {
-                if (!go.inScene || go.destroyed) continue;
-                foreach (var c in go.components)
+                if (r.destroyed) continue;
+                bool now = r.m_Enabled && r.gameObject.activeInHierarchy;
+                if (now != r.visible)
                 {
-                    var r = c as Renderer;
-                    if (r == null || r.destroyed) continue;
-                    bool now = r.m_Enabled && go.activeInHierarchy;
-                    if (now != r.visible)
-                    {
-                        r.visible = now;
-                        changed.Add(r);
-                    }
+                    r.visible = now;
+                    changed.Add(r);
                 }
             }
             foreach (var r in changed)
