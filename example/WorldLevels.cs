@@ -121,6 +121,9 @@ public partial class World
         // ID 300, the tutorial skin: the hints stop the game until the player swipes the way they show
         Level tutorial = NewLevel("Level_Tutorial", "tutorial",
             Block("Tutorial_SwipeLeft",
+                "...",
+                "...",
+                "...",
                 "r..",
                 "(<.",
                 "r..",
