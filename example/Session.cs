@@ -116,7 +116,7 @@ public class Session
                 Host.Frame();
                 return;
             }
-            if (button == null && go.GetComponent<Collider>() != null)
+            if (button == null && go.GetComponent<Collider>() != null && Drawn(go))
             {
                 Host.Tap(go);
                 Host.Frame();
@@ -124,6 +124,16 @@ public class Session
             }
         }
         Console.WriteLine("nothing to click: " + name);
+    }
+
+    // a finger reaches a collider only where the object is drawn (a hidden player keeps its collider)
+    static bool Drawn(GameObject go)
+    {
+        foreach (var r in go.GetComponentsInChildren<Renderer>())
+        {
+            if (r.isVisible) return true;
+        }
+        return false;
     }
 
     // typing into an active input field
