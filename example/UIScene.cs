@@ -366,6 +366,8 @@ public class UIScene
         collection.img_everyplay_thumb = Picture("img_collection_thumb", collection.transform);
         collection.swipeCtrl = Node("SwipeControl", collection.transform).AddComponent<SwipeControl>();
         collection.swipeLen = 0.1f;
+        collection.PageWidth = 2;
+        collection.PageHeight = 2;
         collection.LockedSkinMat = world.LockedSkinMat;
         collection.psUnlocking = new GameObject("psUnlocking").AddComponent<ParticleSystem>();
         collection.PaginationPanel = Node("Pagination", collection.transform).GetComponent<RectTransform>();
