@@ -1214,7 +1214,7 @@ public class UIController : MonoBehaviour
 		{
 			ui_ingame.gameObject.SetActive(false);
 			gameController.StopEveryplayRecording(false);
-			gameController.GameOver(false);
+			gameController.GameOver(false, true);
 
 			SfxController.Instance.ChangeMusicTrack(false, true);
 		}
