@@ -14,6 +14,9 @@ public class Session
     public readonly string SaveFolder;
     public World World;
     public GameController Game;
+    // the time server SocketClient asks (SocketClient.NtpHost), one for the process: null when its port
+    // can't be bound; a fresh start sets its clock back to this machine's
+    public static NtpServer Ntp;
 
     public Session(string saveFolder, bool fresh)
     {
@@ -27,6 +30,8 @@ public class Session
         Host.Reset(SaveFolder);
         ProjectSettings();
         SocketClient.NtpHost = "127.0.0.1";
+        if (Ntp == null) Ntp = NtpServer.Start(System.Net.IPAddress.Loopback, 123);
+        if (Ntp != null && fresh) Ntp.Offset = TimeSpan.Zero;
 
         using (Host.Assets())
         {
@@ -54,7 +59,7 @@ public class Session
     }
 
     // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT |
-    // app pause|resume | show
+    // app pause|resume | net on|off | show
     public void Do(string command)
     {
         var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -88,6 +93,10 @@ public class Session
                 break;
             case "type":
                 Type(arg);
+                break;
+            case "net":
+                Host.SetInternet(arg == "on");
+                Host.Frame();
                 break;
             case "show":
                 break;
