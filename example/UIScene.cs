@@ -284,11 +284,12 @@ public class UIScene
         skip.lbl_time = Label("lbl_skip_time", skip.transform);
         skip.lbl_timeleft = Label("lbl_skip_timeleft", skip.transform, "", "lbl_skip_timeleft");
         skip.lbl_ready = Label("lbl_skip_ready", skip.transform, "", "lbl_skip_ready");
+        skip.lbl_ready.gameObject.SetActive(false);
         skip.adsOn = Node("adsOn", skip.transform);
         skip.adsOff = Node("adsOff", skip.transform);
         Label("lbl_noads", skip.adsOff.transform, "", "lbl_skip_noads");
         skip.btn_ads = Btn("btn_skip_ads", skip.transform, skip, "OnSkipSkinClick");
-        skip.btn_roll = Btn("btn_skip_roll", skip.transform, skip, "OnSkipSkinClick");
+        skip.btn_roll = Btn("btn_skip_roll", skip.transform, skip, "OnSkipSkinClick", null, false);
         Btn("btn_skip_close", skip.transform, skip, "OnClose");
         menu.popup_skinSkip = skip;
 

@@ -170,7 +170,7 @@ public partial class World
         p.ThemePath = theme == null ? string.Empty : "Themes/" + theme;
         p.PurchaseIds = new SkinPurchaseIDs();
         p.PurchaseIds.AndroidPurchaseID = "skin_" + label.ToLower();
-        p.PurchaseIds.IOSPurchaseID = string.Empty;
+        p.PurchaseIds.IOSPurchaseID = "skin_" + label.ToLower();
         p.AchievementIds = new GamecenterIDs();
         p.AchievementIds.AndroidId = "achievement_skin_" + label.ToLower();
         p.IsUnlocked = false;
