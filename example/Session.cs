@@ -54,7 +54,7 @@ public class Session
     }
 
     // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT |
-    // app pause|resume | show
+    // app pause|resume | net on|off | show
     public void Do(string command)
     {
         var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -88,6 +88,10 @@ public class Session
                 break;
             case "type":
                 Type(arg);
+                break;
+            case "net":
+                Host.SetInternet(arg == "on");
+                Host.Frame();
                 break;
             case "show":
                 break;
@@ -184,13 +188,22 @@ public class Session
             if (b != null && b.isActiveAndEnabled && b.interactable) buttons.Add(go.name);
         }
         sb.AppendLine("buttons: " + string.Join(", ", buttons));
+        var toggles = new List<string>();
+        foreach (var go in Host.SceneObjects())
+        {
+            var t = go.GetComponent<ToggleButton>();
+            if (t != null && t.isActiveAndEnabled) toggles.Add(go.name + (t.IsON ? " on" : " off"));
+        }
+        if (toggles.Count > 0) sb.AppendLine("toggles: " + string.Join(", ", toggles));
         sb.AppendLine("texts:");
         foreach (var go in Host.SceneObjects())
         {
             var t = go.GetComponent<Text>();
             if (t != null && t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
             {
-                sb.AppendLine("  " + go.name + ": " + t.text.Replace("\n", " / "));
+                var fonts = FontsLocalization.Instance;
+                string font = t.font != null && fonts != null && t.font != fonts.defaultFont ? " [font " + t.font.name + "]" : "";
+                sb.AppendLine("  " + go.name + ": " + t.text.Replace("\n", " / ") + font);
             }
         }
         return sb.ToString();
