@@ -264,13 +264,14 @@ public class UIScene
         Btn("btn_leaderboards", menu.btns_top_left, gamecenter, "ShowLeaderboards");
         Btn("btn_achievements", menu.btns_top_left, gamecenter, "ShowAchievments");
         menu.btn_everyplay_recording = Switch("btn_everyplay_recording", menu.btns_top_right, menu, "OnEveryplayToggle");
+        menu.btn_everyplay_recording.AutoStateChangeOnClick = false;
         menu.btn_show_special = Btn("btn_show_special", menu.btns_top_right, menu, "OnShowSpecialClick");
         Btn("btn_dev", menu.btns_top_right, menu, "ShowDevPanel");
         Btn("btn_debug_settings", menu.btns_top_right, null, null);
         menu.img_shading = Picture("img_shading", menuGo.transform);
         menu.freeModeSkinContainer = new GameObject("FreeModeSkinContainer").transform;
         menu.uiCryFreemode = CrystalPanel("FreeModeCrystals", menuGo.transform);
-        menu.dev_btnwin = Btn("dev_btnwin", menuGo.transform, null, null, null, false);
+        menu.dev_btnwin = Btn("dev_btnwin", ingame.transform, null, null, null, false);
 
         // the skin timer, the title timer
         menu.uiTimer = Node("SkinTimer", menuGo.transform).AddComponent<UISkinTimer>();
