@@ -1,5 +1,6 @@
 // Stand-in for Smart Localization (localization plugin): LocalizedText shows the text of its key in the
-// Text of its GameObject and follows the language changes of LanguageManager.
+// Text of its GameObject and follows the language changes of LanguageManager. As the game's copy of the plugin
+// does (the only caller of FontsLocalization.GetFont), the Text also takes the font of the loaded language.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -57,6 +58,10 @@ namespace SmartLocalization.Editor
                 return;
             }
             textObject.text = languageManager.GetTextValue(localizedKey);
+            if (FontsLocalization.Instance != null)
+            {
+                textObject.font = FontsLocalization.GetFont();
+            }
         }
     }
 }
