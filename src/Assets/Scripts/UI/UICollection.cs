@@ -107,7 +107,7 @@ public class UICollection : MonoBehaviour
 		{
 			if (btn_back.isActiveAndEnabled && btn_back.interactable && !popupShare.isActiveAndEnabled)
 				OnBackClick();
-			else
+			else if (!popupShare.isActiveAndEnabled)
 			{
 				Application.Quit();
 				return;
