@@ -429,7 +429,7 @@ public class Player : MonoBehaviour
         }
         if (swipe != -777)
         {
-            lastSwipe = swipe;
+            lastSwipe = swipe - currentCol;
             if (UIController.Instance.IsTutorialShown)
             {
                 //check tutorial logic
