@@ -203,13 +203,22 @@ public class Session
             if (b != null && b.isActiveAndEnabled && b.interactable) buttons.Add(go.name);
         }
         sb.AppendLine("buttons: " + string.Join(", ", buttons));
+        var toggles = new List<string>();
+        foreach (var go in Host.SceneObjects())
+        {
+            var t = go.GetComponent<ToggleButton>();
+            if (t != null && t.isActiveAndEnabled) toggles.Add(go.name + (t.IsON ? " on" : " off"));
+        }
+        if (toggles.Count > 0) sb.AppendLine("toggles: " + string.Join(", ", toggles));
         sb.AppendLine("texts:");
         foreach (var go in Host.SceneObjects())
         {
             var t = go.GetComponent<Text>();
             if (t != null && t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
             {
-                sb.AppendLine("  " + go.name + ": " + t.text.Replace("\n", " / "));
+                var fonts = FontsLocalization.Instance;
+                string font = t.font != null && fonts != null && t.font != fonts.defaultFont ? " [font " + t.font.name + "]" : "";
+                sb.AppendLine("  " + go.name + ": " + t.text.Replace("\n", " / ") + font);
             }
         }
         return sb.ToString();
