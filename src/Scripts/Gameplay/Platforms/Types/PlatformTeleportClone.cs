@@ -31,6 +31,7 @@ public class PlatformTeleportClone : PlatformTeleport
         {
             GameObject go = Instantiate(player.gameObject, pos, rot) as GameObject;
             Player prefab = go.GetComponent<Player>();
+            prefab.level = player.level;
             prefab.Reset();
             prefab.MovingDirection = player.MovingDirection;
             prefab.MoveToCol(Col, true, false, true);
