@@ -147,7 +147,7 @@ public partial class World
         // bridges: a floor cell that moves across its row over the gaps beside it
         bridge = Cell<PlatformBridge>("Bridge", "Platform", matBridge, new Vector3(0.9f, 1f, 0.9f), false);
         Body(bridge.gameObject, 100000);
-        bridge.Speed = 1.5f;
+        bridge.Speed = 2f;
         bridge.StartInverse = false;
         bridgeDiscrete = Cell<PlatformBridgeDiscrete>("BridgeDiscrete", "Platform", matBridge, new Vector3(0.9f, 1f, 0.9f), false);
         Body(bridgeDiscrete.gameObject, 100000);

@@ -919,7 +919,7 @@ public class Spawner : MonoBehaviour {
                         lastSpawnedRow.AddPlatform(spawnedBlockPlatform.gameObject);
                     }
 
-                    SetCustomProperties(spawnedBlockPlatform, blockCell, platformSpawnPos, barrierHeight, j);
+                    SetCustomProperties(ref spawnedBlockPlatform, blockCell, platformSpawnPos, barrierHeight, j);
 
                     spawnedBlockPlatform.Init();
 
@@ -1146,7 +1146,7 @@ public class Spawner : MonoBehaviour {
 
         rowPos =lastSpawnedRow.transform.position;
     }
-        private void SetCustomProperties(PlatformBase spawnedBlockPlatform, BlockPlatformDescriptor blockCell, Vector3 spawnPos, int blockBarrierHeight, int j)
+        private void SetCustomProperties(ref PlatformBase spawnedBlockPlatform, BlockPlatformDescriptor blockCell, Vector3 spawnPos, int blockBarrierHeight, int j)
     {
         if (spawnedBlockPlatform.AllowTurningUp)
         {
@@ -1168,6 +1168,8 @@ public class Spawner : MonoBehaviour {
             spawnedBlockPlatform.transform.SetParent(lastSpawnedRow.transform);
             bridge.Init();
             spawnedBlockPlatform = ObjectsPool.Spawn(EmptyPlatformPrefab.gameObject, spawnPos + blockCell.prefab.spawnOffest).GetComponent<PlatformBase>();
+            spawnedBlockPlatform.transform.SetParent(lastSpawnedRow.transform);
+            lastSpawnedRow.Platforms[j] = spawnedBlockPlatform;
             spawnedBlockPlatform.Col = j;
             ((spawnedBlockPlatform as PlatformEmpty)).AutoSetupLights = blockCell.EmptyPlatformAutoLight;
         }
@@ -1178,6 +1180,8 @@ public class Spawner : MonoBehaviour {
             spawnedBlockPlatform.transform.SetParent(lastSpawnedRow.transform);
             bridgeDiscrete.Init();
             spawnedBlockPlatform = ObjectsPool.Spawn(EmptyPlatformPrefab.gameObject, spawnPos + blockCell.prefab.spawnOffest).GetComponent<PlatformBase>();
+            spawnedBlockPlatform.transform.SetParent(lastSpawnedRow.transform);
+            lastSpawnedRow.Platforms[j] = spawnedBlockPlatform;
             spawnedBlockPlatform.Col = j;
             ((spawnedBlockPlatform as PlatformEmpty)).AutoSetupLights = blockCell.EmptyPlatformAutoLight;
         }
