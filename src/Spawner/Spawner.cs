@@ -1271,6 +1271,13 @@ public class Spawner : MonoBehaviour {
             }
         }
 
+        PlatformButton platButton = spawnedBlockPlatform as PlatformButton;
+        if (platButton && blockCell.pairPos.x >= 0)
+        {
+            platButton.ActionPlatformsPos.Add(blockCell.pairPos);
+            alonePairedPlatformsMulti.Add(platButton);
+        }
+
         PlatformTeleportLevel tpLevel = spawnedBlockPlatform as PlatformTeleportLevel;
         if (tpLevel && !tpLevel.IsExit)
         {
