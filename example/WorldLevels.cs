@@ -150,7 +150,8 @@ public partial class World
         tutorial.IsTutorialLevel = true;
 
         // ID 1: arrows, the bounce pad over a chasm, bunny jumps over gaps, bridges, a right turn, the
-        // collapsing floor, a turn back; the music moves the platforms (MusicVisualizer). Column 1 all the way.
+        // collapsing floor, a turn back; the music moves the platforms (MusicVisualizer). Column 1 all the way, but for
+        // the discrete bridge, which hops to column 2 before the player comes: swipe left onto it.
         Level sunset = NewLevel("Level_Sunset", "sunset",
             Block("Sunset_Arrows",
                 "...",
@@ -213,7 +214,8 @@ public partial class World
         sunsetBeat.HeightRandomness = 0.1f;
 
         // ID 2 (hard): slow motion, spikes, hammers, lava, the ferry, waves, moving obstacles.
-        // Column 1 is safe up to the moving obstacle of row 63, which sweeps the whole row.
+        // Column 1 is safe up to the moving obstacle of row 66, which sweeps the whole row; the obstacle of row 64
+        // runs at a player in column 2.
         NewLevel("Level_Moon", "moon",
             Block("Moon_Slowmo",
                 "...",
@@ -268,10 +270,10 @@ public partial class World
                 "..."),
             Block("Moon_Moving",
                 "...",
-                ".M.",
-                "...",
                 "...",
                 "..W",
+                "...",
+                ".M.",
                 "...",
                 ".m.",
                 "..."),

@@ -198,8 +198,8 @@ public partial class World
         movingForward.ColorSchemas = ObstacleSchemas();
         movingForward.platformLight = PointLight(movingForward.gameObject, "Light", new Vector3(0, 1.5f, 0), new Color(1f, 0.2f, 0.3f), 1.5f, 2.5f);
         movingForward.Speed = 2f;
-        // it starts running at the player when he enters this trigger, 8 rows in front of it, above the floor
-        movingForward.StartTrigger = Box(Node("StartTrigger", movingForward.gameObject, Vector3.zero), new Vector3(-4f, 0.3f, 0), new Vector3(8f, 0.6f, 0.9f), true);
+        // it starts running at the player when he enters this trigger, 5 rows in front of it, above the floor
+        movingForward.StartTrigger = Box(Node("StartTrigger", movingForward.gameObject, Vector3.zero), new Vector3(-2.5f, 0.3f, 0), new Vector3(5f, 0.6f, 0.9f), true);
         Particles(movingForward.gameObject, "Explosion", false);
 
         slowmo = Thing<PlatformSlowmo>("SlowMotion", "Untagged", matSlowmo, new Vector3(0.35f, 0.35f, 0.35f), new Vector3(0.5f, 0.5f, 0.5f), true, new Vector3(0, 0.6f, 0));
