@@ -223,7 +223,7 @@ public class GameController : MonoBehaviour
 
         if (SfxController.Instance.MusicPlayer.clip != null)
         {
-            SfxController.Instance.ChangeMusicTrack(!(isGamePaused || isGameOvered));
+            SfxController.Instance.ChangeMusicTrack(!(isGamePaused || isGameOvered), false);
         }
 
         if (isGameOvered || isGamePaused ) return;
