@@ -150,15 +150,16 @@ public partial class World
         tutorial.IsTutorialLevel = true;
 
         // ID 1: arrows, the bounce pad over a chasm, bunny jumps over gaps, bridges, a right turn, the
-        // collapsing floor, a turn back; the music moves the platforms (MusicVisualizer). Column 1 all the way.
+        // collapsing floor, a turn back; the music moves the barriers beside the lane (MusicVisualizer).
+        // Column 1 all the way.
         Level sunset = NewLevel("Level_Sunset", "sunset",
             Block("Sunset_Arrows",
                 "...",
                 "aaa",
                 "...",
                 ".m.",
-                "...",
-                "..."),
+                "2.2",
+                "2.2"),
             Block("Sunset_Bounce",
                 ".B.",
                 "___",
