@@ -1,6 +1,6 @@
 // The start: boots the game as Unity would and runs commands, one per argument or stdin line,
 // printing the screen, score, player and visible texts after each.
-//   dotnet run --project example -- [--save DIR] [--fresh] "wait 2" "click btn_play" "swipe left" show
+//   dotnet run --project example -- [--save DIR] [--fresh] [--splash] "wait 2" "click btn_play" "swipe left" show
 using System;
 using System.Collections.Generic;
 using UnityStandIn;
@@ -11,15 +11,17 @@ public static class Program
     {
         string save = "save";
         bool fresh = false;
+        bool splash = false;
         var commands = new List<string>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--save" && i + 1 < args.Length) save = args[++i];
             else if (args[i] == "--fresh") fresh = true;
+            else if (args[i] == "--splash") splash = true;
             else commands.Add(args[i]);
         }
 
-        var session = new Session(save, fresh);
+        var session = new Session(save, fresh, splash);
         Console.WriteLine("== start");
         Console.Write(session.Block());
         if (commands.Count == 0)

@@ -15,7 +15,12 @@ public class Session
     public World World;
     public GameController Game;
 
-    public Session(string saveFolder, bool fresh)
+    public Session(string saveFolder, bool fresh) : this(saveFolder, fresh, false)
+    {
+    }
+
+    // splash: start as the built game does, from the splash scene that loads the game scene by name
+    public Session(string saveFolder, bool fresh, bool splash)
     {
         SaveFolder = Path.GetFullPath(saveFolder);
         if (fresh && Directory.Exists(SaveFolder))
@@ -33,12 +38,23 @@ public class Session
             World.BuildAssets();
             UIScene.BuildAssets();
         }
-        Host.LoadScene(() =>
+        Action game = () =>
         {
             World = World.Build();
             var ui = UIScene.Build(World);
             Game = GameScene.Build(World, ui);
-        });
+        };
+        if (splash)
+        {
+            Host.RegisterScene(SplashScene.Name, SplashScene.Build);
+            Host.RegisterScene(SplashScene.GameSceneName, game);
+            Host.LoadScene(SplashScene.Build);
+            Host.Frame();
+        }
+        else
+        {
+            Host.LoadScene(game);
+        }
         Host.Frame();
     }
 
