@@ -70,7 +70,7 @@ public class Session
     }
 
     // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT |
-    // app pause|resume | show
+    // app pause|resume | show [world]
     public void Do(string command)
     {
         var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -106,6 +106,7 @@ public class Session
                 Type(arg);
                 break;
             case "show":
+                if (arg == "world") Console.Write(WorldView.Describe());
                 break;
             default:
                 throw new ArgumentException("unknown command: " + command);

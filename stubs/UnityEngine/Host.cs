@@ -260,6 +260,11 @@ namespace UnityStandIn
             return a.CurrentClipName;
         }
 
+        public static int QualityLevel
+        {
+            get { return QualitySettings.level; }
+        }
+
         public static bool Quiet
         {
             get { return Debug.Quiet; }
