@@ -64,7 +64,7 @@ public static class WorldView
 
         AudioSource music = SfxController.Instance.MusicPlayer;
         var sb = new StringBuilder();
-        sb.AppendLine("world: " + (EnvironmentController.NightMode ? "night" : "day") + ", light " + string.Join("+", lights)
+        sb.AppendLine("world: " + (EnvironmentController.NightMode ? "night" : "day") + ", light " + (lights.Count > 0 ? string.Join("+", lights) : "none")
             + ", ambient " + F(RenderSettings.ambientIntensity) + ", sky " + sky + ", weather " + weather
             + ", correction " + (correction.Count > 0 ? string.Join("+", correction) : "none")
             + ", title light " + (titleLight && titleLight.enabled ? "on" : "off")

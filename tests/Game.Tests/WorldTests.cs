@@ -7,14 +7,19 @@ using Xunit;
 
 public class WorldTests
 {
-    static List<string> Backgrounds()
+    // the objects beside the track: name -> offset from the row they were placed at
+    static List<KeyValuePair<string, Vector3>> Backgrounds()
     {
-        var names = new List<string>();
+        var list = new List<KeyValuePair<string, Vector3>>();
         foreach (Transform t in GameController.Instance.Spawn.BackgroundsContainer)
         {
-            if (t.gameObject.activeSelf) names.Add(t.name.Replace("(Clone)", ""));
+            var bg = t.GetComponent<BackgroundObject>();
+            if (t.gameObject.activeSelf)
+            {
+                list.Add(new KeyValuePair<string, Vector3>(t.name.Replace("(Clone)", ""), t.position - bg.spawnedInRow.transform.position));
+            }
         }
-        return names;
+        return list;
     }
 
     [Fact]
@@ -33,7 +38,9 @@ public class WorldTests
         Assert.True(env.Sky.activeSelf);
         Assert.Same(((ThemePlane)env.theme).SkyTexture, env.SkyMover.GetComponent<Renderer>().material.mainTexture);
         Assert.False(titleLight.enabled);
-        Assert.Contains("HouseLow", Backgrounds());
+        // houses stand beside the track (ThemePlane), planets float far below it (ThemeSpace)
+        Assert.Contains(Backgrounds(), b => b.Key == "HouseLow");
+        Assert.All(Backgrounds(), b => Assert.True(b.Value.z <= -4f || b.Value.z >= 6f, b.Key + " at " + b.Value));
         Assert.Null(env.CurrentWeatherEffect);
 
         // the moon: night, its own light, the space sky standing still while the player stands, greyscale,
@@ -48,8 +55,8 @@ public class WorldTests
         Assert.False(env.SkyMover.enabled);
         Assert.True(env.myGreyscale.enabled);
         Assert.True(titleLight.enabled);
-        Assert.DoesNotContain("HouseLow", Backgrounds());
-        Assert.Contains("Planet", Backgrounds());
+        Assert.NotEmpty(Backgrounds());
+        Assert.All(Backgrounds(), b => Assert.True((b.Key == "Planet" || b.Key == "Asteroid") && b.Value.y <= -13f, b.Key + " at " + b.Value));
 
         // rain: a rainy day (RainSun), the rain over the camera, sepia and its obstacle colours, no theme
         game.ChangeSkin(3);
