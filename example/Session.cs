@@ -18,7 +18,12 @@ public class Session
     // can't be bound; a fresh start sets its clock back to this machine's
     public static NtpServer Ntp;
 
-    public Session(string saveFolder, bool fresh)
+    public Session(string saveFolder, bool fresh) : this(saveFolder, fresh, false)
+    {
+    }
+
+    // splash: start as the built game does, from the splash scene that loads the game scene by name
+    public Session(string saveFolder, bool fresh, bool splash)
     {
         SaveFolder = Path.GetFullPath(saveFolder);
         if (fresh && Directory.Exists(SaveFolder))
@@ -38,12 +43,23 @@ public class Session
             World.BuildAssets();
             UIScene.BuildAssets();
         }
-        Host.LoadScene(() =>
+        Action game = () =>
         {
             World = World.Build();
             var ui = UIScene.Build(World);
             Game = GameScene.Build(World, ui);
-        });
+        };
+        if (splash)
+        {
+            Host.RegisterScene(SplashScene.Name, SplashScene.Build);
+            Host.RegisterScene(SplashScene.GameSceneName, game);
+            Host.LoadScene(SplashScene.Build);
+            Host.Frame();
+        }
+        else
+        {
+            Host.LoadScene(game);
+        }
         Host.Frame();
     }
 
@@ -59,7 +75,7 @@ public class Session
     }
 
     // one command: wait S | click NAME | swipe left|right | key KEYCODE | answer yes|no | type NAME TEXT |
-    // app pause|resume | net on|off | show
+    // app pause|resume | net on|off | show [world]
     public void Do(string command)
     {
         var parts = command.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -99,6 +115,7 @@ public class Session
                 Host.Frame();
                 break;
             case "show":
+                if (arg == "world") Console.Write(WorldView.Describe());
                 break;
             default:
                 throw new ArgumentException("unknown command: " + command);
