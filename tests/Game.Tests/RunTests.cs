@@ -86,11 +86,13 @@ public class RunTests
     [Fact]
     public void TheTrackTurnsAndThePlayerAndCameraTurnWithIt()
     {
-        // Level_Sunset turns right (the track runs -z), then back (+x)
+        // Level_Sunset turns right (the track runs -z), then back (+x); its discrete bridge wants a swipe left
         var s = MainWith(Sunset);
         var game = GameController.Instance;
         s.Do("click btn_play");
-        s.Do("wait 11.5");
+        s.Do("wait 10.5");
+        s.Do("swipe left");
+        s.Do("wait 0.85");
         Assert.Equal(Vector3.right, Runner.MovingDirection);
         var offset = game.mainCamera.offset;
 
@@ -132,8 +134,10 @@ public class RunTests
     [Fact]
     public void AGapDropsThePlayerWhoDiesFallingAndCannotPauseAnymore()
     {
-        var s = MainWith(Sunset);
+        // past the wall of Level_Cube in column 0, its gap in column 0
+        var s = MainWith(Cube);
         s.Do("click btn_play");
+        s.Do("wait 6.5");
         s.Do("swipe right");
         WaitForDeath(s);
         float y = Runner.transform.position.y;
