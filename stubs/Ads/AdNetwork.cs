@@ -29,11 +29,6 @@ public static class AdNetwork
         }
     }
 
-    public static bool IsInitialized
-    {
-        get { return initialized; }
-    }
-
     public static bool IsRewardedVideoReady()
     {
         return initialized && testVideoLoaded;

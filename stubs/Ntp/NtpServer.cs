@@ -12,7 +12,6 @@ public class NtpServer
     Socket socket;
     volatile bool stopped;
     long offsetTicks;
-    int answered;
 
     // listening on address:port, or null when the port can't be bound (e.g. taken, or not root for port 123)
     public static NtpServer Start(IPAddress address, int port)
@@ -48,12 +47,6 @@ public class NtpServer
         get { return DateTime.UtcNow + Offset; }
     }
 
-    // the requests answered so far
-    public int Answered
-    {
-        get { return Volatile.Read(ref answered); }
-    }
-
     public void Stop()
     {
         stopped = true;
@@ -84,7 +77,6 @@ public class NtpServer
             try
             {
                 socket.SendTo(reply, client);
-                Interlocked.Increment(ref answered);
             }
             catch (Exception)
             {

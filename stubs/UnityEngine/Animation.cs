@@ -33,11 +33,6 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal List<AnimationClip> clips = new List<AnimationClip>();
-
-        public AnimationClip[] animationClips
-        {
-            get { return clips.ToArray(); }
-        }
     }
 
     public class Animator : Behaviour

@@ -206,11 +206,6 @@ namespace UnityStandIn
             Application.internetReachability = reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         }
 
-        public static void SetSplashShowing(bool showing)
-        {
-            Application.isShowingSplashScreen = showing;
-        }
-
         // art: blank placeholders with the lengths and events the game expects
         public static AnimationClip Clip(string name, float length, bool loop, params AnimationEvent[] events)
         {
@@ -250,11 +245,6 @@ namespace UnityStandIn
             get { return Application.openedUrls; }
         }
 
-        public static IList<Exception> Exceptions
-        {
-            get { return Engine.exceptions; }
-        }
-
         public static string AnimatorClip(Animator a)
         {
             return a.CurrentClipName;
@@ -265,28 +255,12 @@ namespace UnityStandIn
             get { return QualitySettings.level; }
         }
 
-        public static bool Quiet
-        {
-            get { return Debug.Quiet; }
-            set { Debug.Quiet = value; }
-        }
-
         public static IEnumerable<GameObject> SceneObjects()
         {
             foreach (var go in Engine.objects.ToArray())
             {
                 if (go.inScene && !go.destroyed) yield return go;
             }
-        }
-
-        public static void ShippedResources(string folder)
-        {
-            Resources.shippedFolder = folder;
-        }
-
-        public static string SaveFolder
-        {
-            get { return Path.GetFullPath(Application.persistentDataPath); }
         }
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags { None = 0, HideInHierarchy = 1 }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public class UnityException : Exception
     {
         public UnityException(string message) : base(message) { }
@@ -35,11 +33,6 @@ namespace UnityEngine
         public int GetInstanceID()
         {
             return instanceID;
-        }
-
-        internal bool IsAlive
-        {
-            get { return !destroyed; }
         }
 
         public static implicit operator bool(Object o)
@@ -183,11 +176,6 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t)
-        {
-            return m_Tag == t;
-        }
-
         public bool activeSelf
         {
             get { return m_ActiveSelf; }
@@ -298,14 +286,6 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            if (!Engine.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
         public static GameObject Find(string name)
         {
             foreach (var go in Engine.objects)
@@ -362,11 +342,6 @@ namespace UnityEngine
             set { m_GameObject.tag = value; }
         }
 
-        public bool CompareTag(string t)
-        {
-            return m_GameObject.CompareTag(t);
-        }
-
         public T GetComponent<T>()
         {
             return m_GameObject.GetComponent<T>();
@@ -385,11 +360,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_GameObject.SendMessage(methodName, value, options);
         }
     }
 

@@ -129,7 +129,6 @@ namespace UnityEngine
         public Vector2 mainTextureScale = new Vector2(1, 1);
         public MaterialGlobalIlluminationFlags globalIlluminationFlags;
         internal HashSet<string> keywords = new HashSet<string>();
-        internal Dictionary<string, float> floats = new Dictionary<string, float>();
 
         public Material(Shader shader)
         {
@@ -145,7 +144,6 @@ namespace UnityEngine
             mainTextureScale = source.mainTextureScale;
             globalIlluminationFlags = source.globalIlluminationFlags;
             keywords = new HashSet<string>(source.keywords);
-            floats = new Dictionary<string, float>(source.floats);
             name = source.name;
         }
 
@@ -157,11 +155,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword)
         {
             keywords.Remove(keyword);
-        }
-
-        public void SetFloat(string property, float value)
-        {
-            floats[property] = value;
         }
     }
 

@@ -184,7 +184,6 @@ namespace UnityEngine
         public static void DeleteAll() { Values.Clear(); }
 
         public static void SetInt(string key, int value) { Values[key] = "i" + value; }
-        public static void SetFloat(string key, float value) { Values[key] = "f" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
         public static void SetString(string key, string value) { Values[key] = "s" + value; }
 
         public static int GetInt(string key, int defaultValue = 0)
@@ -192,13 +191,6 @@ namespace UnityEngine
             string v;
             int r;
             return Values.TryGetValue(key, out v) && v[0] == 'i' && int.TryParse(v.Substring(1), out r) ? r : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            string v;
-            float r;
-            return Values.TryGetValue(key, out v) && v[0] == 'f' && float.TryParse(v.Substring(1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out r) ? r : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")
@@ -211,7 +203,6 @@ namespace UnityEngine
     public static class Resources
     {
         internal static Dictionary<string, Object> assets = new Dictionary<string, Object>();
-        internal static string shippedFolder;
 
         public static T Load<T>(string path) where T : Object
         {
@@ -246,7 +237,7 @@ namespace UnityEngine
         // a text file shipped under src/Assets/Resources (copied beside the game's assembly)
         static TextAsset LoadShipped(string path)
         {
-            var dir = shippedFolder ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+            var dir = Path.Combine(AppContext.BaseDirectory, "Resources");
             if (!Directory.Exists(dir)) return null;
             var folder = Path.Combine(dir, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(folder)) return null;
@@ -297,11 +288,8 @@ namespace UnityEngine
 
         static void Write(string kind, object message)
         {
-            if (Quiet) return;
             Console.Error.WriteLine(kind + ": " + message);
         }
-
-        internal static bool Quiet;
 
         // gizmos and the editor's pause have no effect outside the editor
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }

@@ -1,13 +1,12 @@
 // Stand-in for Unity (UnityEngine): Transform and RectTransform -- hierarchy, sibling order,
 // local and world position/rotation/scale, point and direction transforms, matrices.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -46,7 +45,7 @@ namespace UnityEngine
             set { m_LocalRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get { return parentTransform == null ? m_LocalScale : Vector3.Scale(parentTransform.lossyScale, m_LocalScale); }
         }
@@ -84,11 +83,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root
-        {
-            get { return parentTransform == null ? this : parentTransform.root; }
-        }
-
         public int childCount
         {
             get { return children.Count; }
@@ -97,11 +91,6 @@ namespace UnityEngine
         public Transform GetChild(int index)
         {
             return children[index];
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Transform>(children).GetEnumerator();
         }
 
         public void SetParent(Transform p)
@@ -142,29 +131,6 @@ namespace UnityEngine
             return b == 0 ? 0 : a / b;
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform == null) return;
-            var list = parentTransform.children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
         public Transform Find(string path)
         {
             Transform current = this;
@@ -203,23 +169,15 @@ namespace UnityEngine
             return rotation * d;
         }
 
-        public Vector3 InverseTransformDirection(Vector3 d)
+        Matrix4x4 LocalToWorld()
         {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                var local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
-                return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
-            }
+            var local = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
+            return parentTransform == null ? local : parentTransform.LocalToWorld() * local;
         }
 
         public Matrix4x4 worldToLocalMatrix
         {
-            get { return localToWorldMatrix.inverse; }
+            get { return LocalToWorld().inverse; }
         }
 
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
@@ -234,11 +192,6 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z, Space relativeTo = Space.Self)
         {
             Rotate(new Vector3(x, y, z), relativeTo);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
         }
 
         internal void CopyLocal(Transform other)
