@@ -11,8 +11,10 @@ public class WorldTests
     static List<KeyValuePair<string, Vector3>> Backgrounds()
     {
         var list = new List<KeyValuePair<string, Vector3>>();
-        foreach (Transform t in GameController.Instance.Spawn.BackgroundsContainer)
+        var container = GameController.Instance.Spawn.BackgroundsContainer;
+        for (int i = 0; i < container.childCount; i++)
         {
+            var t = container.GetChild(i);
             var bg = t.GetComponent<BackgroundObject>();
             if (t.gameObject.activeSelf)
             {
