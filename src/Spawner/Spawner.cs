@@ -846,7 +846,7 @@ public class Spawner : MonoBehaviour {
                     spawnCross = false;
                     this.lastCrossDirTp = null;
                 }
-                else if (this.spawnBonusIn || this.spawnBonusExit)
+                else if (IsUpperLevel || this.lastBonusTpIn != null)
                 {
                     if (CurrentLevel == null)
                     {

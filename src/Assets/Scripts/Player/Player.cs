@@ -914,7 +914,7 @@ public class Player : MonoBehaviour
 
         
 
-        if (level.IsTutorialLevel)
+        if (level && level.IsTutorialLevel)
         {
         if (col >= 0 && col < currentRow.ColsCount && currentRow.Platforms[col].RestictPlayerMove)
             return;
