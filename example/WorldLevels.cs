@@ -395,8 +395,15 @@ public partial class World
                 "...",
                 "XXX"));
 
-        // the endless generator's blocks (a skin without a level)
-        endlessBlocks = new BlockConfig[] { cubeLanes, cubeGaps, abyssPillars };
+        // the endless generator's blocks (a skin without a level): barriers with lowered platforms, gaps, falling
+        // parts, pillars, and, half as often, the bonus level teleport on the left lane (the Spawner builds the
+        // bonus level above the track and its exits)
+        BlockConfig endlessBonus = Block("Endless_Bonus",
+            "...",
+            "..V",
+            "...");
+        endlessBonus.Probability = 0.5f;
+        endlessBlocks = new BlockConfig[] { cubeLanes, cubeGaps, cubeFalling, abyssPillars, endlessBonus };
         endlessBeginningBlocks = new BlockConfig[] { cubeStart };
     }
 

@@ -8,6 +8,7 @@
 //   2    PlayerMoon    Moon    Hard     Epic       Moon         BW            Level_Moon      Space
 //   3    PlayerRain    Rain    Normal   Rare       Day + rain   Sepia         Level_Rain      -
 //   4    PlayerAbyss   Abyss   Extreme  Legendary  Underwater   None          Level_Abyss     Space
+//   5    PlayerComet   Comet   Hard     Epic       Day          None          - (endless)     City
 using UnityEngine;
 using UnityStandIn;
 
@@ -118,7 +119,12 @@ public partial class World
         abyss.CameraBackground = new Color(0.02f, 0.1f, 0.2f);
         abyss.EnableDayLights = true;
 
-        skinPrefabs = new Player[] { cube, tutor, sunset, moon, rain, abyss };
+        // no level: the endless track of the Spawner's Generator
+        Player comet = NewSkin<Player>(5, "PlayerComet", "Comet", SkinRating.Hard, SkinRarity.Epic, EnvironmentType.Day,
+            null, "City", Mat("Comet", new Color(0.95f, 0.3f, 0.6f)));
+        comet.SortingOrder = 6;
+
+        skinPrefabs = new Player[] { cube, tutor, sunset, moon, rain, abyss, comet };
     }
 
     // a skin: the Player with its body, collider, sound and animator; "Visual" (the look), "Trails",
@@ -166,7 +172,7 @@ public partial class World
         p.env = env;
         p.ColorCorrection = ColorCorrectionType.None;
         p.CameraBackground = Color.black;
-        p.LevelPath = "Levels/" + level;
+        p.LevelPath = level == null ? string.Empty : "Levels/" + level;
         p.ThemePath = theme == null ? string.Empty : "Themes/" + theme;
         p.PurchaseIds = new SkinPurchaseIDs();
         p.PurchaseIds.AndroidPurchaseID = "skin_" + label.ToLower();

@@ -5,7 +5,7 @@ using Xunit;
 // header of example/WorldLevels.cs counts (a row lies at x = row - 4 on a level's first straight)
 public class PlatformTests
 {
-    const int Cube = 0, Sunset = 1, Moon = 2, Rain = 3;
+    const int Cube = 0, Sunset = 1, Moon = 2, Rain = 3, Comet = 5;
 
     // a skin's level from its start: the new skin screen of a first start, the skin changed as the skin page
     // does it, then the play button
@@ -14,6 +14,21 @@ public class PlatformTests
         var s = Boot.WithFirstSkin();
         GameController.Instance.ChangeSkin(skin);
         s.Do("click btn_newskin_play_first");
+        return s;
+    }
+
+    // the endless skin (no level) as the main skin of a later start, made immortal on the dev panel so that it runs
+    // straight through the random track (Host.Reset seeds the random: the track is the same at every run)
+    static Session Endless()
+    {
+        var s = Boot.Fresh();
+        PlayerPrefs.SetInt("LastMainSkinID", Comet);
+        PlayerPrefs.SetString("SkinExpireTime", GameSession.NowTime().AddMinutes(3).ToString());
+        s = Boot.Again(s);
+        s.Do("click btn_dev");
+        s.Do("click cb_immortality");
+        s.Do("click btn_dev_apply");
+        s.Do("click btn_play");
         return s;
     }
 
@@ -409,5 +424,41 @@ public class PlatformTests
         Assert.True(GameController.Instance.IsGameOvered);
         Assert.Equal(1f, GameController.Instance.Progress);
         Assert.False(P.IsDead);
+    }
+
+    [Fact]
+    public void BonusTeleportTakesThePlayerUpToTheBonusLevelAndBack()
+    {
+        var s = Endless();
+        var spawn = GameController.Instance.Spawn;
+        s.Do("swipe left");
+        RunTo(s, 1000);
+        Assert.Equal(spawn.BonusContainer, P.currentRow.transform.parent.gameObject);
+        Assert.False(spawn.Container.activeSelf);
+        Assert.Equal(5.6f, P.transform.position.y, 1);
+
+        for (int i = 0; i < 200 && P.currentRow.ID > 1000; i++)
+        {
+            s.Do("wait 0.05");
+        }
+        Assert.False(P.IsDead);
+        Assert.Equal(spawn.Container, P.currentRow.transform.parent.gameObject);
+        Assert.True(spawn.Container.activeSelf && !spawn.BonusContainer.activeSelf);
+        Assert.Equal(0.6f, P.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void PlatformsBeyondTheNarrowedTrackSink()
+    {
+        var s = Endless();
+        RunTo(s, 75);
+        Assert.Equal(4, Row(83).ColsCount);
+        Assert.Equal(3, Row(84).ColsCount);
+        var beyond = Row(84).GetComponentsInChildren<Platform>()[3];
+        Assert.Equal(0f, beyond.transform.position.y, 2);
+
+        RunTo(s, 84);
+        Assert.False(P.IsDead);
+        Assert.True(beyond.transform.position.y < -2f);
     }
 }

@@ -23,7 +23,7 @@ public class SkinTests
         s.Do("click btn_collection");
         Assert.Equal(UIController.SCREEN_SKINS, UIController.Instance.Screen);
         var block = s.Block();
-        Assert.Contains("lbl_totalCount: 06", block);
+        Assert.Contains("lbl_totalCount: 07", block);
         Assert.Contains("lbl_unlockedCount: 01", block);
 
         var pages = UIController.Instance.uiCollection.swipeCtrl;
@@ -149,7 +149,7 @@ public class SkinTests
         Assert.False(UIController.Instance.uiCollection.gameObject.activeSelf);
         Assert.StartsWith("Grab", Host.AnimatorClip(UIController.Instance.uiSkinsMachineCotrnol.claw.anim));
 
-        s = Saved(0, -1, 0, 1, 2, 3, 4, 300);
+        s = Saved(0, -1, 0, 1, 2, 3, 4, 5, 300);
         s.Do("click btn_skinRoll");
         Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
         Assert.True(UIController.Instance.popup_comingsoon.gameObject.activeSelf);
