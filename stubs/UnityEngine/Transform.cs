@@ -1,5 +1,5 @@
-// Stand-in for Unity (UnityEngine): Transform and RectTransform -- hierarchy, sibling order,
-// local and world position/rotation/scale, point and direction transforms, matrices.
+// Stand-in for Unity (UnityEngine): Transform and RectTransform -- hierarchy, local and world
+// position/rotation/scale, point and direction transforms, matrices.
 using System.Collections.Generic;
 
 namespace UnityEngine
