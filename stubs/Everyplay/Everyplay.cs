@@ -12,7 +12,6 @@ public static class Everyplay
     public static event WasClosedDelegate WasClosed;
     public static event ReadyForRecordingDelegate ReadyForRecording;
 
-    static bool readyForRecording = true;
     static bool recording;
     static bool paused;
     static Dictionary<string, object> metadata = new Dictionary<string, object>();
@@ -20,16 +19,17 @@ public static class Everyplay
     static int thumbnailsTaken;
     static int videosRecorded;
     static List<string> shown = new List<string>();
-    static bool windowOpen;
 
     public static bool IsSupported()
     {
         return true;
     }
 
+    // the device can always record here; no window is closed by a user, so WasClosed and
+    // ReadyForRecording are never raised
     public static bool IsReadyForRecording()
     {
-        return readyForRecording;
+        return true;
     }
 
     public static bool IsRecording()
@@ -37,14 +37,9 @@ public static class Everyplay
         return recording;
     }
 
-    public static bool IsPaused()
-    {
-        return paused;
-    }
-
     public static void StartRecording()
     {
-        if (!readyForRecording || recording)
+        if (recording)
         {
             return;
         }
@@ -115,7 +110,6 @@ public static class Everyplay
     static void Open(string what)
     {
         shown.Add(what);
-        windowOpen = true;
         Debug.Log("Everyplay: showing " + what);
     }
 
@@ -130,11 +124,6 @@ public static class Everyplay
         get { return shown; }
     }
 
-    public static bool IsWindowOpen
-    {
-        get { return windowOpen; }
-    }
-
     public static int VideosRecorded
     {
         get { return videosRecorded; }
@@ -143,33 +132,5 @@ public static class Everyplay
     public static int ThumbnailsTaken
     {
         get { return thumbnailsTaken; }
-    }
-
-    // host and tests: the user closes the Everyplay window
-    public static void HostCloseWindow()
-    {
-        if (!windowOpen)
-        {
-            return;
-        }
-        windowOpen = false;
-        if (WasClosed != null)
-        {
-            WasClosed();
-        }
-    }
-
-    // host and tests: the device becomes able or unable to record
-    public static void HostSetReadyForRecording(bool ready)
-    {
-        readyForRecording = ready;
-        if (!ready && recording)
-        {
-            StopRecording();
-        }
-        if (ReadyForRecording != null)
-        {
-            ReadyForRecording(ready);
-        }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity (UnityEngine): physics -- BoxCollider, Rigidbody (velocity, gravity, forces,
-// MovePosition), Physics.Raycast against box colliders by layer mask, and trigger enter/stay/exit and
+// MovePosition), Physics.Raycast/RaycastAll against box colliders (by layer mask), and trigger enter/stay/exit and
 // collision enter messages between overlapping colliders (no collision response). Layers and masks.
 using System;
 using System.Collections.Generic;
@@ -34,7 +34,7 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
 
-        public Rigidbody attachedRigidbody
+        internal Rigidbody attachedRigidbody
         {
             get
             {
@@ -128,8 +128,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point;
-        public float distance;
         public Collider collider;
     }
 
@@ -267,21 +265,32 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = new RaycastHit();
-            var dir = direction.normalized;
             float best = float.MaxValue;
             foreach (var c in Colliders())
             {
-                if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 float d;
-                if (RayBox(origin, dir, c.WorldBounds(), out d) && d <= maxDistance && d < best)
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && RayBox(origin, direction.normalized, c.WorldBounds(), out d) && d <= maxDistance && d < best)
                 {
                     best = d;
                     hitInfo.collider = c;
-                    hitInfo.distance = d;
-                    hitInfo.point = origin + dir * d;
                 }
             }
             return hitInfo.collider != null;
+        }
+
+        // every collider the ray passes through within maxDistance, on any layer
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance)
+        {
+            var hits = new List<RaycastHit>();
+            foreach (var c in Colliders())
+            {
+                float d;
+                if (RayBox(origin, direction.normalized, c.WorldBounds(), out d) && d <= maxDistance)
+                {
+                    hits.Add(new RaycastHit { collider = c });
+                }
+            }
+            return hits.ToArray();
         }
 
         static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float dist)

@@ -314,7 +314,7 @@ namespace UnityEngine
     {
         public Color backgroundColor = Color.black;
         public bool orthographic;
-        public float orthographicSize = 5f;
+        internal float orthographicSize = 5f;
         public RenderingPath actualRenderingPath = RenderingPath.Forward;
 
         public static Camera main

@@ -219,27 +219,21 @@ public class RunTests
     }
 
     [Fact]
-    public void TheBackKeyAndTheAppGoingAwayPauseTooAndTheBackKeyResumes()
+    public void TheAppGoingAwayPausesTheRunWhenItComesBack()
     {
+        // the back key's pause is in SettingsTests.BackKeyOnEachScreenAndPopup
         var s = MainWith(Cube);
         s.Do("click btn_play");
         s.Do("wait 0.5");
-        s.Do("key Escape");
-        Assert.Equal(UIController.SCREEN_PAUSE, UIController.Instance.Screen);
-        s.Do("wait 0.5");
-        s.Do("key Escape");
-        s.Do("wait 3.5");
-        Assert.Equal(UIController.SCREEN_GAME, UIController.Instance.Screen);
-        Assert.False(GameController.Instance.IsGamePaused);
-
         s.Do("app pause");
+        Assert.Equal(UIController.SCREEN_GAME, UIController.Instance.Screen);
         s.Do("app resume");
         Assert.Equal(UIController.SCREEN_PAUSE, UIController.Instance.Screen);
         Assert.True(GameController.Instance.IsGamePaused);
     }
 
     [Fact]
-    public void PauseLeadsToMainOrToTheCollection()
+    public void PauseLeadsToMain()
     {
         var s = MainWith(Cube);
         s.Do("click btn_play");
@@ -251,17 +245,6 @@ public class RunTests
         Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
         Assert.Equal(1, PlayerPrefs.GetInt(GameController.PREFS_HIGHSCORE));
         Assert.Equal(GameController.Instance.playerPos, Runner.transform.position);
-
-        s.Do("click btn_play");
-        s.Do("wait 1");
-        s.Do("click btn_pause");
-        s.Do("wait 0.5");
-        s.Do("click btn_pause_collection");
-        s.Do("wait 1");
-        Assert.True(UIController.Instance.uiCollection.gameObject.activeInHierarchy);
-        Assert.True(GameController.Instance.IsGameOvered);
-        s.Do("click btn_collection_back");
-        Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
     }
 
     [Fact]

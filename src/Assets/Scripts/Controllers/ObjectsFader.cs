@@ -9,7 +9,6 @@ public class ObjectsFader : MonoBehaviour
 
     [SerializeField] float fadedAlpha = 0.3f;
     [SerializeField] float fadeTime = 0.25f;
-    [SerializeField] int maxObjectsBetween = 8;
 
     class FadedRenderer
     {
@@ -107,38 +106,18 @@ public class ObjectsFader : MonoBehaviour
         return null;
     }
 
-    // walks the line collider by collider until it reaches the target
+    // the solid colliders on the line from the camera to the target, the target's own parts aside
     void FindObjectsBetween(Vector3 from, Vector3 to)
     {
-        Vector3 dir = to - from;
-        float distance = dir.magnitude;
-        if (distance < 0.01f)
+        foreach (RaycastHit hit in Physics.RaycastAll(from, to - from, (to - from).magnitude))
         {
-            return;
-        }
-        dir = dir / distance;
-
-        float travelled = 0f;
-        for (int i = 0; i < maxObjectsBetween && travelled < distance; i++)
-        {
-            RaycastHit hit;
-            Vector3 origin = from + dir * travelled;
-            if (!Physics.Raycast(origin, dir, out hit, distance - travelled, ~0))
-            {
-                return;
-            }
-            if (IsTargetPart(hit.collider.transform))
-            {
-                return;
-            }
-            if (!hit.collider.isTrigger)
+            if (!hit.collider.isTrigger && !IsTargetPart(hit.collider.transform))
             {
                 foreach (Renderer r in hit.collider.GetComponentsInChildren<Renderer>())
                 {
                     between.Add(r);
                 }
             }
-            travelled += hit.distance + ThicknessAlong(hit.collider, hit.point, dir) + 0.01f;
         }
     }
 
@@ -152,38 +131,5 @@ public class ObjectsFader : MonoBehaviour
             }
         }
         return false;
-    }
-
-    // how far the line goes inside the collider's world box from the point where it entered
-    static float ThicknessAlong(Collider col, Vector3 point, Vector3 dir)
-    {
-        BoxCollider box = col as BoxCollider;
-        if (!box)
-        {
-            return 0f;
-        }
-
-        Vector3 half = box.size * 0.5f;
-        Vector3 min = box.transform.TransformPoint(box.center - half);
-        Vector3 max = min;
-        for (int i = 1; i < 8; i++)
-        {
-            Vector3 corner = box.center + new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z);
-            Vector3 p = box.transform.TransformPoint(corner);
-            min = Vector3.Min(min, p);
-            max = Vector3.Max(max, p);
-        }
-
-        float exit = float.MaxValue;
-        for (int axis = 0; axis < 3; axis++)
-        {
-            if (Mathf.Abs(dir[axis]) < 1e-6f)
-            {
-                continue;
-            }
-            float t = ((dir[axis] > 0f ? max[axis] : min[axis]) - point[axis]) / dir[axis];
-            exit = Mathf.Min(exit, t);
-        }
-        return exit == float.MaxValue ? 0f : Mathf.Max(0f, exit);
     }
 }
