@@ -14,8 +14,8 @@ public class Session
     public readonly string SaveFolder;
     public World World;
     public GameController Game;
-    // the time server SocketClient asks (SocketClient.NtpHost), one for the process: null when its port
-    // can't be bound; a fresh start sets its clock back to this machine's
+    // the time server SocketClient asks (SocketClient.NtpHost and NtpPort), one for the process on a free port
+    // of this machine: null when none can be bound; a fresh start sets its clock back to this machine's
     public static NtpServer Ntp;
 
     public Session(string saveFolder, bool fresh) : this(saveFolder, fresh, false)
@@ -35,7 +35,8 @@ public class Session
         Host.Reset(SaveFolder);
         ProjectSettings();
         SocketClient.NtpHost = "127.0.0.1";
-        if (Ntp == null) Ntp = NtpServer.Start(System.Net.IPAddress.Loopback, 123);
+        if (Ntp == null) Ntp = NtpServer.Start(System.Net.IPAddress.Loopback, 0);
+        if (Ntp != null) SocketClient.NtpPort = Ntp.Port;
         if (Ntp != null && fresh) Ntp.Offset = TimeSpan.Zero;
 
         using (Host.Assets())

@@ -266,7 +266,8 @@ public class UIScene
         menu.btn_everyplay_recording = Switch("btn_everyplay_recording", menu.btns_top_right, menu, "OnEveryplayToggle");
         menu.btn_everyplay_recording.AutoStateChangeOnClick = false;
         menu.btn_show_special = Btn("btn_show_special", menu.btns_top_right, menu, "OnShowSpecialClick");
-        Btn("btn_dev", menu.btns_top_right, menu, "ShowDevPanel");
+        // a release build: the developer panel's button (skin time, unlocks, ads off unpaid) is hidden
+        Btn("btn_dev", menu.btns_top_right, menu, "ShowDevPanel", null, false);
         Btn("btn_debug_settings", menu.btns_top_right, null, null);
         menu.img_shading = Picture("img_shading", menuGo.transform);
         menu.freeModeSkinContainer = new GameObject("FreeModeSkinContainer").transform;

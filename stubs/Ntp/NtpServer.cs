@@ -13,7 +13,7 @@ public class NtpServer
     volatile bool stopped;
     long offsetTicks;
 
-    // listening on address:port, or null when the port can't be bound (e.g. taken, or not root for port 123)
+    // listening on address:port (0: a free port the system picks), or null when the port can't be bound
     public static NtpServer Start(IPAddress address, int port)
     {
         var server = new NtpServer();
@@ -33,6 +33,11 @@ public class NtpServer
         thread.Name = "NTP server";
         thread.Start();
         return server;
+    }
+
+    public int Port
+    {
+        get { return ((IPEndPoint)socket.LocalEndPoint).Port; }
     }
 
     // its clock, ahead (positive) or behind (negative) this machine's clock

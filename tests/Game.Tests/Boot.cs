@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using UnityStandIn;
 
 // boots the example's scene -- the program as the game joins it -- in a temp save folder
 static class Boot
@@ -24,5 +25,12 @@ static class Boot
         s.Do("click btn_first_play");
         s.Do("wait 4");
         return s;
+    }
+
+    // the developer panel, whose button the start (a release build) leaves hidden: shown by the test's own call
+    public static void DevPanel(Session s)
+    {
+        foreach (var go in Host.SceneObjects()) if (go.name == "btn_dev") go.SetActive(true);
+        s.Do("click btn_dev");
     }
 }

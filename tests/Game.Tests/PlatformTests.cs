@@ -25,7 +25,7 @@ public class PlatformTests
         PlayerPrefs.SetInt("LastMainSkinID", Comet);
         PlayerPrefs.SetString("SkinExpireTime", GameSession.NowTime().AddMinutes(3).ToString());
         s = Boot.Again(s);
-        s.Do("click btn_dev");
+        Boot.DevPanel(s);
         s.Do("click cb_immortality");
         s.Do("click btn_dev_apply");
         s.Do("click btn_play");

@@ -22,7 +22,7 @@ public class SettingsTests
     // the dev panel's win button completes the run's level
     static void WinLevel(Session s, string play, float wait)
     {
-        s.Do("click btn_dev");
+        Boot.DevPanel(s);
         s.Do("click cb_winbutton");
         s.Do("click btn_dev_apply");
         s.Do("click " + play);
@@ -233,7 +233,8 @@ public class SettingsTests
         Assert.True(SettingsStorage.load());
         Assert.Equal(9f, SettingsStorage._["player_speed"]);
 
-        s.Do("click btn_dev");
+        Assert.Null(GameObject.Find("btn_dev"));
+        Boot.DevPanel(s);
         s.Do("type ed_timeleft 100");
         s.Do("click btn_dev_apply");
         Assert.InRange(GameSession.TimeLeft.TotalSeconds, 98, 100);

@@ -143,7 +143,7 @@ public class TimeAndStoreTests
         Assert.Equal(3, AndroidNotificationManager.Instance.Scheduled.Count);
         s.Do("click btn_languages_close");
         s.Do("click btn_settings_back");
-        s.Do("click btn_dev");
+        Boot.DevPanel(s);
         s.Do("click cb_UnlockAllSkins");
         s.Do("click btn_dev_apply");
         s.Do("click btn_settings");

@@ -18,6 +18,7 @@ public class SocketClient
 
   private static byte[] response;
   public static string NtpHost = "pool.ntp.org";
+  public static int NtpPort = 123;
 
   private static ManualResetEvent connectDone = new ManualResetEvent(false);
   private static ManualResetEvent sendDone = new ManualResetEvent(false);
@@ -68,7 +69,7 @@ public class SocketClient
         {
           state.Result = ResolveType.Completed;
           IPAddress ipAddress = ipHostInfo.AddressList[0];
-          IPEndPoint remoteEP = new IPEndPoint(ipAddress, 123);
+          IPEndPoint remoteEP = new IPEndPoint(ipAddress, NtpPort);
           Connect(remoteEP);
         }
       }
