@@ -253,7 +253,7 @@ public class UIScene
         menu.btn_addTime_gameover = Btn("btn_addTime_gameover", menu.go_btns_bot, menu, "OnAddTimeClick");
         menu.btn_buySkin = Btn("btn_buySkin", menu.go_btns_bot, menu, "OnBuySkinClick");
         menu.btn_backToCollection = Btn("btn_backToCollection", menu.go_btns_bot, menu, "OnBackToCollectionClick");
-        menu.lbl_gameover_hint = Label("lbl_gameover_hint", gameover.transform, "Play as {0}", "lbl_gameover_hint");
+        menu.lbl_gameover_hint = Label("lbl_gameover_hint", gameover.transform);
         menu.btn_everyplay_share = Btn("btn_everyplay_share", gameover.transform, menu, "OnEveryplayShare");
         menu.img_everyplay_thumb = Picture("img_everyplay_thumb", gameover.transform);
 

@@ -349,7 +349,8 @@ public partial class World
     }
 
     // a thing standing on a platform
-    static T Thing<T>(string name, string tag, Material look, Vector3 visualScale, Vector3 colliderSize, bool trigger, Vector3 spawnOffset) where T : PlatformBase
+    // (drawnBySelf: by its own object rather than a scaled Visual child, so that it hears when it comes into view)
+    static T Thing<T>(string name, string tag, Material look, Vector3 visualScale, Vector3 colliderSize, bool trigger, Vector3 spawnOffset, bool drawnBySelf = false) where T : PlatformBase
     {
         GameObject go = Prefab(name);
         go.tag = tag;
@@ -361,6 +362,11 @@ public partial class World
         p.emissionMaterial = matEmission;
         p.NeedsSimplePlatform = true;
         p.spawnOffest = spawnOffset;
+        if (drawnBySelf)
+        {
+            Shape(go, look);
+            return p;
+        }
         GameObject visual = Node("Visual", go, Vector3.zero);
         visual.transform.localScale = visualScale;
         Shape(visual, look);
@@ -408,7 +414,9 @@ public partial class World
 
     static T Teleport<T>(string name, bool exit) where T : PlatformTeleport
     {
-        T tp = Thing<T>(name, "Untagged", matTeleport, new Vector3(0.8f, 0.05f, 0.8f), new Vector3(0.8f, 0.4f, 0.8f), true, new Vector3(0, 0.21f, 0));
+        // PlatformBase.OnBecameVisible turns its collider on: an exit shown with its container (the bonus level, the
+        // track on the way back) catches the player placed on it
+        T tp = Thing<T>(name, "Untagged", matTeleport, Vector3.one, new Vector3(0.8f, 0.4f, 0.8f), true, new Vector3(0, 0.21f, 0), true);
         tp.IsExit = exit;
         tp.darkColor = new Color(0.2f, 0.05f, 0.3f);
         tp.blinkTime = 0.5f;

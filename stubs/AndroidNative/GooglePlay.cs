@@ -47,8 +47,6 @@ public class GooglePlayConnection
 
     static GooglePlayConnection instance;
 
-    int connectAttempts;
-
     public static GooglePlayConnection Instance
     {
         get
@@ -67,15 +65,8 @@ public class GooglePlayConnection
         get { return false; }
     }
 
-    // tests: how often the game tried to sign in
-    public int ConnectAttempts
-    {
-        get { return connectAttempts; }
-    }
-
     public void Connect()
     {
-        connectAttempts++;
         Debug.Log("Google Play: sign-in failed, Google Play services are missing");
         if (ActionConnectionResultReceived != null)
         {

@@ -63,6 +63,15 @@ namespace UnityEngine
             height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
             return true;
         }
+
+        // nothing is drawn here: the screen has no pixels to read, and the texture stays blank
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        public void Apply()
+        {
+        }
     }
 
     public class RenderTexture : Texture

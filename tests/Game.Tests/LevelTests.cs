@@ -87,7 +87,13 @@ public class LevelTests
         Assert.Equal(3, LitCrystals(inCollection));
 
         s = Boot.Again(s);
-        Assert.Equal(3u, GameController.Instance.skinsController.FindSkinByID(300).CollectedCrystalsMax);
+        skin = GameController.Instance.skinsController.FindSkinByID(300);
+        Assert.Equal(3u, skin.CollectedCrystalsMax);
+
+        // a replay that takes none keeps them
+        GameController.Instance.skinsController.SetSkinCrystals(skin, 0, 0);
+        Assert.Equal(3u, skin.CollectedCrystalsMax);
+        Assert.Contains("300:7", PlayerPrefsX.GetStringArray("SkinsCrystals", "", 0));
     }
 
     [Fact]
@@ -96,6 +102,10 @@ public class LevelTests
         var s = Boot.WithFirstSkin();
         PlayTutorialToTheFinish(s);
         var ui = UIController.Instance;
+        Assert.Equal(UIController.SCREEN_LEVELCOMPLETE, ui.Screen);
+        s.Do("app pause");
+        s.Do("app resume");
+        Assert.Equal(UIController.SCREEN_LEVELCOMPLETE, ui.Screen);
         Assert.Equal(new[] { 300 }, PlayerPrefsX.GetIntArray("UnlockedSkins", -1, 0));
         Assert.Equal(1, GameController.Instance.LevelsCompletedCount);
 

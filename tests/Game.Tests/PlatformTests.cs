@@ -53,7 +53,7 @@ public class PlatformTests
         }
     }
 
-    static PlatformsRow Row(int id)
+    internal static PlatformsRow Row(int id)
     {
         foreach (var r in GameController.Instance.Spawn.Container.GetComponentsInChildren<PlatformsRow>())
         {
@@ -71,19 +71,6 @@ public class PlatformTests
     }
 
     [Fact]
-    public void BarrierRisesAndStopsThePlayer()
-    {
-        var s = Play(Cube);
-        RunTo(s, 44);
-
-        Assert.True(P.IsDead);
-        Assert.InRange(P.transform.position.x, 37f, 38f);
-        var wall = Row(42).Platforms[1];
-        Assert.True(wall.IsBarrier);
-        Assert.True(wall.transform.position.y > 0.1f);
-    }
-
-    [Fact]
     public void LoweredPlatformsRiseToTheTrack()
     {
         var s = Play(Cube);
@@ -93,21 +80,6 @@ public class PlatformTests
         Assert.False(P.IsDead);
         Assert.Equal(0f, Row(26).Platforms[1].transform.position.y, 2);
         Assert.Equal(0f, Row(27).Platforms[2].transform.position.y, 2);
-    }
-
-    [Fact]
-    public void GapSwallowsThePlayer()
-    {
-        var s = Play(Cube);
-        RunTo(s, 37);
-        s.Do("swipe right");
-        RunTo(s, 53);
-
-        Assert.True(P.IsDead);
-        Assert.Equal(0, P.CurrentCol);
-        Assert.InRange(P.transform.position.x, 45f, 49f);
-        s.Do("wait 0.5");
-        Assert.True(P.transform.position.y < 0f);
     }
 
     [Fact]
@@ -437,6 +409,14 @@ public class PlatformTests
         Assert.False(spawn.Container.activeSelf);
         Assert.Equal(5.6f, P.transform.position.y, 1);
 
+        // the exit let him go: he swipes by the bonus level's barriers (rows 1030 to 1034 but the middle lane)
+        // and back to the lane of its return teleport
+        s.Do("wait 0.1");
+        Assert.False(P.IsTeleporting);
+        s.Do("swipe right");
+        Assert.Equal(1, P.CurrentCol);
+        RunTo(s, 1036);
+        s.Do("swipe left");
         for (int i = 0; i < 200 && P.currentRow.ID > 1000; i++)
         {
             s.Do("wait 0.05");
@@ -444,7 +424,11 @@ public class PlatformTests
         Assert.False(P.IsDead);
         Assert.Equal(spawn.Container, P.currentRow.transform.parent.gameObject);
         Assert.True(spawn.Container.activeSelf && !spawn.BonusContainer.activeSelf);
+        s.Do("wait 0.1");
         Assert.Equal(0.6f, P.transform.position.y, 1);
+        Assert.False(P.IsTeleporting);
+        s.Do("swipe right");
+        Assert.Equal(1, P.CurrentCol);
     }
 
     [Fact]

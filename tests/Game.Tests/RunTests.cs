@@ -117,6 +117,10 @@ public class RunTests
         s.Do("click btn_play");
         WaitForDeath(s);
         Assert.Equal("Crashed", DeathCause());
+        // stopped in front of the wall of row 42, risen from the track
+        Assert.InRange(Runner.transform.position.x, 37f, 38f);
+        var wall = PlatformTests.Row(42).Platforms[1];
+        Assert.True(wall.IsBarrier && wall.transform.position.y > 0.1f);
         s.Do("wait 0.42");
         Assert.Equal(UIController.SCREEN_GAME, UIController.Instance.Screen);
         s.Do("wait 0.1");
@@ -140,6 +144,8 @@ public class RunTests
         s.Do("wait 6.5");
         s.Do("swipe right");
         WaitForDeath(s);
+        Assert.Equal(0, Runner.CurrentCol);
+        Assert.InRange(Runner.transform.position.x, 45f, 49f);
         float y = Runner.transform.position.y;
         s.Do("click btn_pause");
         s.Do("wait 1.1");
@@ -174,6 +180,7 @@ public class RunTests
         s.Do("swipe right");
         s.Do("wait 2");
         Assert.Equal(UIController.SCREEN_GAMEOVER, UIController.Instance.Screen);
+        Assert.Contains("lbl_gameover_hint: Complete the level to keep Cube", s.Block());
 
         s.Do("click btn_replay");
         Assert.Equal(UIController.SCREEN_GAME, UIController.Instance.Screen);
@@ -187,6 +194,13 @@ public class RunTests
         s.Do("swipe right");
         s.Do("wait 2");
         Assert.Equal(UIController.SCREEN_GAMEOVER, UIController.Instance.Screen);
+        // the hint follows a language changed from the game over
+        s.Do("click btn_settings");
+        s.Do("click btn_languages");
+        s.Do("click btn_ru");
+        s.Do("click btn_languages_close");
+        s.Do("click btn_settings_back");
+        Assert.Contains("lbl_gameover_hint: Пройди уровень, чтобы оставить Cube [font Cyrillic]", s.Block());
         s.Do("click btn_menu");
         Assert.Equal(UIController.SCREEN_MAIN, UIController.Instance.Screen);
         Assert.Contains("btn_play", s.Block());

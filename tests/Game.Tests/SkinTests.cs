@@ -114,8 +114,7 @@ public class SkinTests
         s.Do("wait 0.6");
         s.Do("click btn_skinpage_share");
         var shared = Assert.Single(NativeShare.Shared);
-        Assert.NotNull(shared.Image);
-        Assert.Contains("Sunset", shared.Text);
+        Assert.Equal(Screen.width, shared.width);
     }
 
     [Fact]

@@ -695,6 +695,7 @@ public class UIController : MonoBehaviour
 
 		if (GameSession.IsPlayingMainSkin && !tmpGamesessionNeedsPickNewSkinValue)
 		{
+			Screen = SCREEN_LEVELCOMPLETE;
 			anim.Play(IngameToLevelComleteClip.name);
 			SfxController.Instance.StopMusic();
 		}

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// image effect on the camera: the picture is grey while enabled (the stand-in has no pixels to grey)
+// image effect on the camera: the picture is grey while enabled
 public class MyGrayscale : MonoBehaviour
 {
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// turns the playing music into the height the music platforms (MusicPlatformMover) follow: the stand-in's clips
-// carry no samples, so the beat comes from the track's tempo (BeatPeriod) and the music player's playing time
+// turns the playing music into the height the music platforms (MusicPlatformMover) follow: a kick on each beat
+// of the track's tempo (BeatPeriod), timed by the music player's playing time, that decays until the next one
 public class MusicVisualizer : MonoBehaviour
 {
 	public static float MusicVisualValue;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using SmartLocalization;
 
 // a picture of the screen, handed to the native share sheet
 public class ScreenshotShare : MonoBehaviour
@@ -25,8 +24,8 @@ public class ScreenshotShare : MonoBehaviour
 
         Unload();
         screenShot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-        // Unity: screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0); screenShot.Apply();
-        // the stand-in draws no pixels, so the picture stays blank
+        screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+        screenShot.Apply();
         if (onDone != null)
         {
             onDone();
@@ -40,7 +39,7 @@ public class ScreenshotShare : MonoBehaviour
             Debug.LogWarning("ScreenshotShare: no picture to share");
             return;
         }
-        NativeShare.Share(screenShot, GetShareSubject(), GetShareText());
+        NativeShare.Share(screenShot);
     }
 
     public void Unload()
@@ -50,25 +49,5 @@ public class ScreenshotShare : MonoBehaviour
             Destroy(screenShot);
         }
         screenShot = null;
-    }
-
-    protected virtual string GetShareSubject()
-    {
-        return Localized("share_subject", Application.productName);
-    }
-
-    protected virtual string GetShareText()
-    {
-        return Localized("share_text", "Look at my skins collection!");
-    }
-
-    protected static string Localized(string key, string fallback)
-    {
-        LanguageManager lm = LanguageManager.Instance;
-        if (lm.GetAllKeys().Contains(key))
-        {
-            return lm.GetTextValue(key);
-        }
-        return fallback;
     }
 }

@@ -414,7 +414,8 @@ public class UIMenuController : MonoBehaviour
                 uiTimer.Init();
             }
             lbl_gameover_hint.gameObject.SetActive(!GameSession.IsTimeLeft);
-            lbl_gameover_hint.text = string.Format(lbl_gameover_hint.text, GameSession.Instance.MainSkinPrefab.Label);
+            lbl_gameover_hint.text = string.Format(LanguageManager.Instance.GetTextValue("lbl_gameover_hint"), GameSession.Instance.MainSkinPrefab.Label);
+            lbl_gameover_hint.font = FontsLocalization.GetFont();
             if (GameSession.IsTimeLeft)
             {
                 lbl_timesup.gameObject.SetActive(true);

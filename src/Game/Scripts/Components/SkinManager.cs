@@ -151,8 +151,8 @@ public class SkinsManager : MonoBehaviour
 
 	public void SetSkinCrystals(Player prefab, uint cnt, uint pos) {
 		prefab.CollectedCrystalsBefore = prefab.CollectedCrystalsMax;
-		prefab.CollectedCrystalsMax = cnt;
-		prefab.CollectedCrystalsPos = pos;
+		prefab.CollectedCrystalsPos |= pos;
+		prefab.CollectedCrystalsMax = prefab.GetCollectedCrystalsCount();
 
 		SaveSkinCrystals();
 	}
