@@ -203,7 +203,7 @@ public class Spawner : MonoBehaviour {
             return;
         }
 
-        for (int i = 0; i < Mathf.Min(DestroyQueue.Count, 2); i++)
+        for (int i = 0, n = Mathf.Min(DestroyQueue.Count, 2); i < n; i++)
         {
             PlatformsRow row = DestroyQueue[0];
             row.DestroyRow(true);
@@ -482,6 +482,7 @@ public class Spawner : MonoBehaviour {
             if (i == 0)
             {
                 FirstSecondSideRow = lastSpawnedRow;
+                FirstSecondSideRow.prevRow = null;
             }
         }
         spawnDeathTriggers = true;
@@ -1057,7 +1058,7 @@ public class Spawner : MonoBehaviour {
             {
                 if (loweredLastCols > 0)
                 {
-                    bool anyBlocks = generator.lastRows[0][j] > 99 || generator.lastRows[0][j] == Generator.PLATFORM_BLOCK_INDEX;
+                    bool anyBlocks = generator.lastRows[0][genJ] > 99 || generator.lastRows[0][genJ] == Generator.PLATFORM_BLOCK_INDEX;
                     if (anyBlocks)
                     {
                         loweredLastCols = 0;
@@ -1407,7 +1408,6 @@ public class Spawner : MonoBehaviour {
             if (!lastSpawnedBackgrounds[i])
             {
                 lastSpawnedBackgrounds.RemoveAt(i);
-                i--;
                 continue;
             }
             if (CheckLevelBoundsIntersect(lastSpawnedBackgrounds[i].totalBound, lastDirBound))

@@ -349,6 +349,16 @@ public class PlatformTests
             Assert.True(clones[i].gameObject.activeSelf && !clones[i].IsDead);
             Assert.True(clones[i].transform.position.x > from[i] + 2f);
         }
+
+        // they die with him in the spawner teleport's lane; the settings opened from the game over hide them with the
+        // track, and bring them back with it
+        RunTo(s, 33);
+        s.Do("swipe left");
+        s.Do("wait 3.5");
+        s.Do("click btn_settings");
+        Assert.False(clones[0].gameObject.activeSelf);
+        s.Do("click btn_settings_back");
+        Assert.True(clones[0].gameObject.activeSelf && clones[1].gameObject.activeSelf);
     }
 
     [Fact]
@@ -403,20 +413,25 @@ public class PlatformTests
     {
         var s = Endless();
         var spawn = GameController.Instance.Spawn;
+        // the bonus teleport lies in the left lane of row 191, on the track that runs along a wall (x = 75.6)
+        RunTo(s, 186);
         s.Do("swipe left");
         RunTo(s, 1000);
         Assert.Equal(spawn.BonusContainer, P.currentRow.transform.parent.gameObject);
         Assert.False(spawn.Container.activeSelf);
-        Assert.Equal(5.6f, P.transform.position.y, 1);
+        Assert.Equal(70f, P.transform.position.x, 1); // five above the wall
 
-        // the exit let him go: he swipes by the bonus level's barriers (rows 1030 to 1034 but the middle lane)
-        // and back to the lane of its return teleport
+        // the exit let him go: he swipes by the bonus level's barriers (rows 1196 to 1204) and back to the lane
+        // of its return teleport
         s.Do("wait 0.1");
         Assert.False(P.IsTeleporting);
+        RunTo(s, 1198);
         s.Do("swipe right");
         Assert.Equal(1, P.CurrentCol);
-        RunTo(s, 1036);
+        RunTo(s, 1202);
         s.Do("swipe left");
+        RunTo(s, 1205);
+        s.Do("swipe right");
         for (int i = 0; i < 200 && P.currentRow.ID > 1000; i++)
         {
             s.Do("wait 0.05");
@@ -424,25 +439,32 @@ public class PlatformTests
         Assert.False(P.IsDead);
         Assert.Equal(spawn.Container, P.currentRow.transform.parent.gameObject);
         Assert.True(spawn.Container.activeSelf && !spawn.BonusContainer.activeSelf);
-        s.Do("wait 0.1");
-        Assert.Equal(0.6f, P.transform.position.y, 1);
+        // back on row 199, he turns the corner at row 200 and runs on the track again
+        s.Do("wait 0.3");
+        Assert.Equal(0.6f, P.currentRow.transform.InverseTransformPoint(P.transform.position).y, 1);
         Assert.False(P.IsTeleporting);
         s.Do("swipe right");
-        Assert.Equal(1, P.CurrentCol);
+        Assert.Equal(0, P.CurrentCol);
     }
 
     [Fact]
     public void PlatformsBeyondTheNarrowedTrackSink()
     {
         var s = Endless();
+        // a second side runs beside the track after its first turn, right of rows 44 to 65
+        RunTo(s, 45);
+        Assert.NotNull(Row(50).RightRow);
+        Assert.Equal(Row(50), Row(50).RightRow.LeftRow);
+
+        // the track narrows where it turns up the wall
         RunTo(s, 75);
         Assert.Equal(4, Row(83).ColsCount);
         Assert.Equal(3, Row(84).ColsCount);
         var beyond = Row(84).GetComponentsInChildren<Platform>()[3];
-        Assert.Equal(0f, beyond.transform.position.y, 2);
+        Assert.Equal(0f, beyond.transform.localPosition.y, 2);
 
         RunTo(s, 84);
         Assert.False(P.IsDead);
-        Assert.True(beyond.transform.position.y < -2f);
+        Assert.True(beyond.transform.localPosition.y < -2f);
     }
 }

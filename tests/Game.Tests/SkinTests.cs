@@ -121,6 +121,8 @@ public class SkinTests
     public void SkinsMachinePicksANewMainSkinWhenTimeIsUpAndPlaysItWithAFreshTimer()
     {
         var s = Saved(0, -1);
+        // twenty Normal drops before: the history keeps the last twenty, this one among them
+        PlayerPrefsX.SetIntArray("skinsrandomizer_lastskins", new[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 });
         s.Do("click btn_skinRoll");
         Assert.Equal(UIController.SCREEN_MACHINE, UIController.Instance.Screen);
         s.Do("wait 3");
@@ -131,11 +133,28 @@ public class SkinTests
         Assert.Equal(pick.ID, PlayerPrefs.GetInt("LastMainSkinID"));
         Assert.False(GameSession.IsTimeLeft);
         Assert.True(GameSession.TimeLeft.TotalSeconds > 170);
+        var history = PlayerPrefsX.GetIntArray("skinsrandomizer_lastskins", 0, 0);
+        Assert.Equal(20, history.Length);
+        Assert.Equal((int)pick.Rating, history[19]);
 
         s.Do("click btn_newskin_play_first");
         s.Do("wait 0.6");
         Assert.Equal(UIController.SCREEN_GAME, UIController.Instance.Screen);
         Assert.Equal(pick.ID, GameController.Instance.player.ID);
+    }
+
+    [Fact]
+    public void SkinsMachineHoldsBackAnExtremeSkinDroppedTooSoonAfterTheLast()
+    {
+        // Hard completed, Extreme not, and the last drop was Extreme: the pick Abyss (Extreme, among the locked Cube,
+        // Moon and Abyss) gives way to one of the lowest rating left
+        var s = Saved(1, -1, 1, 3, 5, 300);
+        PlayerPrefsX.SetBool(SkinRandomizer.PLAYER_COMPLETED_HARD, true);
+        PlayerPrefs.SetInt("SkinMachuneFirstSkinsIDsIndex", 1);
+        PlayerPrefsX.SetIntArray("skinsrandomizer_lastskins", new[] { (int)SkinRating.Extreme });
+        s.Do("click btn_skinRoll");
+        s.Do("wait 3");
+        Assert.Equal(0, GameSession.Instance.MainSkinPrefab.ID);
     }
 
     [Fact]

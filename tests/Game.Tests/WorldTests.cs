@@ -162,10 +162,7 @@ public class WorldTests
         var s = Boot.Again(Boot.WithFirstSkin());
         s.Do("wait 0.5");
         var game = GameController.Instance;
-        // a first start runs with low graphics; the settings switch them to high
-        s.Do("click btn_settings");
-        s.Do("click btn_graphics");
-        s.Do("click btn_settings_back");
+        // a first start saved high graphics: this device is taken for a high quality one
         Assert.False(game.LowGraphicsQuality);
         Assert.Equal(1, Host.QualityLevel);
         Assert.Equal(LightRenderMode.ForcePixel, game.player.playerLight.renderMode);

@@ -228,25 +228,27 @@ public class CustomTrailVolume : CustomTrail
 
 
             Color color = Color.Lerp(startColor, endColor, dist);
-            colors[i * 2 + 0] = color;
-            colors[i * 2 + 1] = color;
+            colors[i * 4 + 0] = color;
+            colors[i * 4 + 1] = color;
+            colors[i * 4 + 2] = color;
+            colors[i * 4 + 3] = color;
         }
 
         for (int i = 0; i < triangles.Length / 12; i++)
         {
-            triangles[i * 12 + 0] = i * 2 + 0;
-            triangles[i * 12 + 1] = i * 2 + 1;
-            triangles[i * 12 + 2] = i * 2 + 4;
-            triangles[i * 12 + 3] = i * 2 + 4;
-            triangles[i * 12 + 4] = i * 2 + 1;
-            triangles[i * 12 + 5] = i * 2 + 5;
+            triangles[i * 12 + 0] = i * 4 + 0;
+            triangles[i * 12 + 1] = i * 4 + 1;
+            triangles[i * 12 + 2] = i * 4 + 4;
+            triangles[i * 12 + 3] = i * 4 + 4;
+            triangles[i * 12 + 4] = i * 4 + 1;
+            triangles[i * 12 + 5] = i * 4 + 5;
 
-            triangles[i * 12 + 6] = i * 2 + 0;
-            triangles[i * 12 + 7] = i * 2 + 2;
-            triangles[i * 12 + 8] = i * 2 + 4;
-            triangles[i * 12 + 9] = i * 2 + 5;
-            triangles[i * 12 + 10] = i * 2 + 1;
-            triangles[i * 12 + 11] = i * 2 + 3;
+            triangles[i * 12 + 6] = i * 4 + 0;
+            triangles[i * 12 + 7] = i * 4 + 2;
+            triangles[i * 12 + 8] = i * 4 + 4;
+            triangles[i * 12 + 9] = i * 4 + 5;
+            triangles[i * 12 + 10] = i * 4 + 1;
+            triangles[i * 12 + 11] = i * 4 + 3;
         }
 
         mesh.vertices = vertices;

@@ -107,7 +107,7 @@ public class SkinRandomizer : MonoBehaviour
     {
         if (lastSkins.Count > keepLastDropsCount)
         {
-            lastSkins.RemoveRange(keepLastDropsCount, lastSkins.Count - keepLastDropsCount);
+            lastSkins.RemoveRange(0, lastSkins.Count - keepLastDropsCount);
         }
 
         int[] arr = lastSkins.ToArray();
@@ -181,8 +181,8 @@ public class SkinRandomizer : MonoBehaviour
         {
             int skipCount = lastRatingInd >= 0 ? lastSkins.Count - lastRatingInd - 1 : -1;
 
-            // if Hard,
-            if (res.Rating == SkinRating.Hard && skipCount >= 0 && skipCount < checkCountMin)
+            // if of this rating,
+            if (res.Rating == (SkinRating)rating && skipCount >= 0 && skipCount < checkCountMin)
             {
                 // choose the first non-empty lower rating
                 for (int i = 0; i < rating; ++i)

@@ -155,9 +155,10 @@ public class DirectionChanger : MonoBehaviour
             directionChangeDistance = MaxDirCangeDist;
             CanSpawnSecondSide = false;
         }
-        else if (_tmpDirChangeDistance > 0)
+        else
         {
-            directionChangeDistance = _tmpDirChangeDistance;
+            if (_tmpDirChangeDistance > 0)
+                directionChangeDistance = _tmpDirChangeDistance;
 
             CanSpawnSecondSide = true;
         }

@@ -389,7 +389,7 @@ public class Player : MonoBehaviour
             lastMagnitude = magnitude;
         }
 
-        if (!correctPos && delayedMove > (-2) && !IsTeleporting)
+        if (!correctPos && delayedMove > (-2) && !IsTeleporting && !isChangingDir)
         {
             MoveToCol(delayedMove, true, true);
             delayedMove = -2;
@@ -475,7 +475,7 @@ public class Player : MonoBehaviour
                 playerLight.enabled = NightMode || EnableDayLights;
             isPlayerLightEnabled = playerLight.enabled;
             if (playerLightSelfIllum)
-                playerLightSelfIllum.enabled = playerLightSelfIllum.enabled;
+                playerLightSelfIllum.enabled = playerLight.enabled;
             ApplyVisualQualitySettings();
             playerLight.cullingMask = lightningMask;
         }
@@ -1493,7 +1493,8 @@ public class Player : MonoBehaviour
 				LavaParticleSystem.gameObject.SetActive( false );
 			}
 			boxCollider.enabled = false;
-			anim.enabled = false;
+			if( anim )
+				anim.enabled = false;
 			this.enabled = false;
 		}
 		private bool wasVisualenabled;
@@ -1520,7 +1521,8 @@ public class Player : MonoBehaviour
 				LavaParticleSystem.gameObject.SetActive( prevLavaPSState );
 			}
 			boxCollider.enabled = true;
-			anim.enabled = true;
+			if( anim )
+				anim.enabled = true;
 			this.enabled = true;
 		}
 }

@@ -102,7 +102,7 @@ public class DistanceMarker : MonoBehaviour
         if (size < MinSize)
         {
             size = MinSize;
-            _target = null;
+            target = null;
         }
 
         Size = size;

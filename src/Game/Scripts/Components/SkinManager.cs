@@ -74,9 +74,8 @@ public class SkinsManager : MonoBehaviour
 			int ix = ids.IndexOf(playerPrefabs[i].ID);
 			if (ix >= 0) {
 				Debug.LogError("Player prefab ID dublicate found: " + playerPrefabs[i].ID + " " + playerPrefabs[i].name + " and " + playerPrefabs[ix].name, playerPrefabs[i].gameObject);
-			} else {
-				ids.Add(playerPrefabs[i].ID);
 			}
+			ids.Add(playerPrefabs[i].ID);
 
 			if (ignoreSkinsLock) {
 				if (playerPrefabs [i].IsUnlocked) {

@@ -232,7 +232,7 @@ public class GameController : MonoBehaviour
         if (GameStartTime - SessionSeconds >= 1)
         {
             SessionSeconds = (int)GameStartTime;
-            ui_lbl_timer.text = (SessionSeconds / 60) + ":" + (SessionSeconds % 60);
+            ui_lbl_timer.text = (SessionSeconds / 60) + ":" + (SessionSeconds % 60).ToString("00");
         }
     }
     private void Awake()
@@ -253,8 +253,8 @@ public class GameController : MonoBehaviour
             player.SwipeLen = skinsController.SwipeLength;
 
             player.SwipeControl = skinsController.SwipeControl;
-            mainPlayerInstance = player;
         }
+        mainPlayerInstance = player;
 
         objFader.target = player.transform;
         objFader.enabled = false;
@@ -313,7 +313,7 @@ public class GameController : MonoBehaviour
 
             IsHighQualityDevice = true;
 			
-            LowGraphicsQuality = IsHighQualityDevice;
+            LowGraphicsQuality = !IsHighQualityDevice;
         }
 
     }
@@ -730,7 +730,7 @@ public class GameController : MonoBehaviour
     public void ChangeSkin(int skinID, bool DoRestart = true)
     {
         skinsController.LoadPlayerPrefabsFromFolder();
-	    ChangeSkin(skinsController.FindSkinByID(skinID));
+	    ChangeSkin(skinsController.FindSkinByID(skinID), null, DoRestart);
     }
 
     public void ChangeSkin(Player skinPrefab, Level lvl = null, bool DoRestart=true)
@@ -925,6 +925,15 @@ public class GameController : MonoBehaviour
 
         Title.gameObject.SetActive(true);
         Spawn.BackgroundsContainer.gameObject.SetActive(true);
+
+        foreach (Player clone in playerClones)
+        {
+            clone.gameObject.SetActive(true);
+        }
+        foreach (Player clone in deadClones)
+        {
+            clone.gameObject.SetActive(true);
+        }
     }
 
     public void SwitchQualityMode(bool forceHigh = false)

@@ -625,7 +625,7 @@ public class Generator : MonoBehaviour
 		// Check for leftmost column that is most eligible for n-row skip
 		for (int i = 0; i < this.ColsInARow; i++){
 			if (this.rowsSinceLastBarrier[i] > directionChangeDistance/4){
-				startIndex = i-1;
+				startIndex = (i == 0 ? ColsInARow : i) - 1;
 				break;
 			}
 		}

@@ -59,7 +59,7 @@ public class PlatformBridge : PlatformBase
             toPos.z = -toPos.z;
         }
 
-        PlatformBridge[] nextBridges = parentRow.nextRow.GetComponentsInChildren<PlatformBridge>();
+        PlatformBridge[] nextBridges = parentRow.nextRow ? parentRow.nextRow.GetComponentsInChildren<PlatformBridge>() : new PlatformBridge[0];
         foreach (PlatformBridge bridge in nextBridges)
         {
             bridge.StartRising(0);

@@ -124,7 +124,7 @@ public class PlatformBridgeDiscrete : PlatformBase
         {
             if (isRised) return;
             var lastRow = parentRow;
-            while (lastRow.nextRow.GetComponentInChildren<PlatformBridgeDiscrete>())
+            while (lastRow.nextRow && lastRow.nextRow.GetComponentInChildren<PlatformBridgeDiscrete>())
             { lastRow = lastRow.nextRow; }
 
             PlatformBridgeDiscrete[] bridges = lastRow.GetComponentsInChildren<PlatformBridgeDiscrete>();

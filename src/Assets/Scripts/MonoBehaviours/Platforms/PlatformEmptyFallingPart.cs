@@ -61,7 +61,7 @@ public class PlatformEmptyFallingPart : MonoBehaviour
                     _spriteMat.color = clr;
                 }
             }
-            transform.localScale = Vector3.zero;
+            transform.localScale = Fade ? Vector3.one : Vector3.zero;
             transform.localPosition = Vector3.down * 6f;
             gameObject.SetActive(false);
         }

@@ -200,8 +200,10 @@ public class PlatformBase : MonoBehaviour, IPooledObject {
 									platformLight.enabled = false;
 						isTriggeredByPlayer = false;
 
-						if (baseMaterial && UseBaseMaterial)
+						if (baseMaterial && UseBaseMaterial) {
 									renderMaterial = baseMaterial;
+									cachedMaterials = null;
+						}
 
 
 						Col = 0;
@@ -528,14 +530,14 @@ public class PlatformBase : MonoBehaviour, IPooledObject {
 					return;
 				}
 
-				var pool = vis.GetComponent<PooledObject> ();
+				GameObject visual = Instantiate (vis, render.transform.position, render.transform.rotation) as GameObject;
+				visual.transform.SetParent (transform);
+
+				var pool = visual.GetComponent<PooledObject> ();
 				if (pool) {
 					Debug.LogWarning ("POOLED OBJ: " + pool, pool);
 					Destroy (pool);
 				}
-
-				GameObject visual = Instantiate (vis, render.transform.position, render.transform.rotation) as GameObject;
-				visual.transform.SetParent (transform);
 
 				Destroy (Visual.gameObject);
 				render = visual.GetComponentInChildren<Renderer> ();

@@ -37,10 +37,9 @@ public class PlatformTeleportClone : PlatformTeleport
             prefab.MoveToCol(Col, true, false, true);
             prefab.DirChanged = player.DirChanged;
             prefab.IsClone = true;
-            prefab.name = prefab.name + " " + clonedCopies;
+            prefab.name = prefab.name + " " + i;
 
             GameController.Instance.playerClones.Add(prefab);
-            prefab.name = prefab.name + " " + clonedCopies;
             prefab.gameObject.SetActive(false);
 
             clones[i] = prefab;
