@@ -87,7 +87,7 @@ public class SwipeControl : MonoBehaviour {
   public void Setup()
   {
     partFactor = 1 / partWidth;
-    smoothValue = currentValue;
+    smoothValue = startValue;
     currentValue = startValue;
     if (mouseRect != new Rect(0, 0, 0, 0))
     {
@@ -244,7 +244,7 @@ public class SwipeControl : MonoBehaviour {
           }
           mouseStartArea = 0;
         }
-        for (int i = 1; i < prevSmoothValue.Length; i++)
+        for (int i = prevSmoothValue.Length - 1; i > 0; i--)
         {
           prevSmoothValue[i] = prevSmoothValue[i - 1];
         }
