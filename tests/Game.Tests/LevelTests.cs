@@ -122,6 +122,13 @@ public class LevelTests
         s.Do("wait 4.5");
         Assert.Equal("01", ui.uiCollection.lbl_unlockedCount.text);
         Assert.Contains("btn_collection_gacha", s.Block());
+
+        // the next pick is still locked: its icon in the collection gets no crystals panel
+        s.Do("click btn_collection_gacha");
+        s.Do("wait 5");
+        s.Do("click btn_newskin_collection");
+        var pick = System.Array.Find(ui.uiCollection.Container.GetComponentsInChildren<Player>(), p => p.ID == GameSession.Instance.MainSkinPrefab.ID);
+        Assert.Null(pick.GetComponentInChildren<UIPanelCrystals>());
     }
 
     [Fact]

@@ -417,7 +417,7 @@ public class UICollection : MonoBehaviour
 					skin.transform.localPosition = skinPos;
 					skinPos += new Vector3(SkinInPageDistance, 0, 0);
 
-					if (skin.IsUnlocked || (isUnlocking && skin.ID == _initSkin.ID))
+					if (skin.IsUnlocked || (_isUnlocking && skin.ID == _initSkin.ID))
 					{
 						UIPanelCrystals cryPanel = Instantiate(crystalPanelPrefab);
 						cryPanel.transform.SetParent(skin.transform);
