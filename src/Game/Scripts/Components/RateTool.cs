@@ -60,7 +60,11 @@ public class RateTool : MonoBehaviour
 		string url = string.Empty;
 		#if UNITY_ANDROID
 		url = Instance.AndtoidRateUrl;
+		#elif UNITY_IOS
+		url = Instance.IOSRateURL7;
 		#endif
+		if (url == string.Empty)
+			return;
 		
 		Debug.Log("****** REDIRECTING TO RATE URL: " + url );
 		Application.OpenURL(url);
