@@ -54,6 +54,8 @@ public class UISkinPage : MonoBehaviour
 
 	public void Init(Player _skinPrefab, bool _doUnload = true)
 	{
+		if (!initialized)
+			prevCameraColor = Camera.main.backgroundColor;
 		initialized = true;
 		skinPrefab = _skinPrefab;
 
@@ -63,7 +65,6 @@ public class UISkinPage : MonoBehaviour
 
 		GameController.Instance.HideAllGameobjects();
 		
-		prevCameraColor = Camera.main.backgroundColor;
 		Camera.main.backgroundColor = cameraBgColor;
 		
 		if (curSkinView && curSkinView.ID != skinPrefab.ID)
