@@ -31,7 +31,7 @@ public class Screenshotaker : MonoBehaviour
       var fileName = GameController.Instance.player.name + "_" + counter++ + ".png";
 
       Debug.Log(fileName);
-      Application.CaptureScreenshot(fileName, sizeFactor);
+      Application.CaptureScreenshot(path + fileName, sizeFactor);
     }
   }
 

@@ -15,7 +15,7 @@ public class Screenshoter : MonoBehaviour
 
   void OnRenderImage(RenderTexture source, RenderTexture destination)
   {
-    TakeScreenshot(RenderTexture.active);
+    TakeScreenshot(source);
     Graphics.Blit(source, destination);
   }
 
