@@ -55,7 +55,7 @@ public class Session
             Host.RegisterScene(SplashScene.Name, SplashScene.Build);
             Host.RegisterScene(SplashScene.GameSceneName, game);
             Host.LoadScene(SplashScene.Build);
-            Host.Frame();
+            while (Game == null) Host.Frame();
         }
         else
         {

@@ -70,6 +70,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
+        public bool allowSceneActivation = true;
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -137,7 +137,7 @@ namespace UnityStandIn
         public static void Frame()
         {
             Engine.Frame();
-            if (Application.levelToLoad != null) LoadLevel();
+            if (Application.levelToLoad != null && Application.loading.allowSceneActivation) LoadLevel();
         }
 
         static void LoadLevel()

@@ -184,6 +184,7 @@ public class WorldTests
         first.Quit();
 
         var s = new Session(first.SaveFolder, false, true);
+        Assert.True(Time.realtimeSinceStartup >= 1f, "the splash is shown its minimum time");
         Assert.DoesNotContain(Host.SceneObjects(), o => o.GetComponent<SplashScreen>() != null);
         Assert.Same(s.Game, GameController.Instance);
         Assert.InRange(GameSession.TimeLeft.TotalSeconds, 5, 10);

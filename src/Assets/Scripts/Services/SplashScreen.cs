@@ -38,8 +38,10 @@ public class SplashScreen : MonoBehaviour
       yield return null;
     }
     AsyncOperation async = Application.LoadLevelAsync(this.sceneToLoad);
+    async.allowSceneActivation = false;
     while (!async.isDone || !this.canBeClosed)
     {
+      async.allowSceneActivation = this.canBeClosed;
       yield return null;
     }
   }
