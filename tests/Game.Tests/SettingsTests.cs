@@ -61,6 +61,12 @@ public class SettingsTests
         Assert.Equal(!low, GameController.Instance.LowGraphicsQuality);
         s.Do("click btn_settings");
         Assert.Contains("toggles: btn_sound off, btn_music off, btn_graphics " + (low ? "on" : "off"), s.Block());
+
+        // the switch's Toggle call acts as a click: it turns on once, with the sound
+        var sound = UIController.Instance.uiSettingsControl.btn_sound;
+        sound.Toggle();
+        Assert.True(sound.IsON);
+        Assert.True(SfxController.Instance.SoundOn);
     }
 
     [Fact]

@@ -50,7 +50,10 @@ public class ToggleButton : MonoBehaviour
 	}
 
 	public void Toggle() {
-		if ( isOn ) TurnOFF(); else TurnON();
+		Awake ();
+		if ( !AutoStateChangeOnClick ) {
+			if ( isOn ) TurnOFF(); else TurnON();
+		}
 		btn.onClick.Invoke ();
 	}
 
