@@ -30,6 +30,9 @@ public class TimeAndStoreTests
         Assert.False(GameSession.IsTimeLeft);
         Assert.InRange(GameSession.TimeLeft.TotalSeconds, 170, 180);
         Assert.Matches("lbl_title_time: 0(2:5[0-9]|3:00)", s.Block());
+        // the main screen it was watched from is refreshed, not swapped for the game over one
+        Assert.True(UIController.Instance.uiMenu.IsMainInited);
+        Assert.DoesNotContain("btn_replay", s.Block());
     }
 
     [Fact]

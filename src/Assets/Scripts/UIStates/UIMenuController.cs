@@ -583,7 +583,10 @@ public class UIMenuController : MonoBehaviour
 		if (videoAction == AdsController.RewardedVideoAction.AddTime)
 		{
 			GameSession.Instance.AddVideoTime();
-			InitGameOver();
+			if (isMainInited)
+				InitMain();
+			else
+				InitGameOver();
 		}
 	}
 
