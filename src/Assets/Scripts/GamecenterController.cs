@@ -54,6 +54,9 @@ public class GamecenterController : MonoBehaviour
 
     void InitAndroid()
     {
+        GooglePlayConnection.ActionConnectionResultReceived -= HandleActionConnectionResultReceived;
+        GooglePlayManager.ActionAchievementUpdated -= OnAchievementUpdated;
+        GooglePlayManager.ActionScoreSubmited -= OnScoreSubmited;
         GooglePlayConnection.ActionConnectionResultReceived += HandleActionConnectionResultReceived;
         GooglePlayManager.ActionAchievementUpdated += OnAchievementUpdated;
         GooglePlayManager.ActionScoreSubmited += OnScoreSubmited;

@@ -201,6 +201,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnMainSkinChanged += this.InitMain;
         GameSession.Instance.OnSkinExpired -= this.InitGameOver;
         GameSession.Instance.OnMainSkinChanged -= this.InitGameOver;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= this.OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += this.OnVideoRewardAvailability;
     }
 
@@ -214,6 +215,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnMainSkinChanged -= this.InitMain;
         GameSession.Instance.OnSkinExpired += this.InitGameOver;
         GameSession.Instance.OnMainSkinChanged += this.InitGameOver;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= this.OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += this.OnVideoRewardAvailability;
     }
 

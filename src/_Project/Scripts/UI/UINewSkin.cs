@@ -43,6 +43,7 @@ public class UINewSkin : MonoBehaviour
 			btns_play_group_first.gameObject.SetActive(true);
 		}
 
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += OnVideoRewardAvailability;
 
         OnVideoRewardAvailability(AdsController.Instance.IsRewardedVideoAviable());
