@@ -572,7 +572,7 @@ public class UIController : MonoBehaviour
         if (prevScreen == SCREEN_GAMEOVER || (prevScreen == SCREEN_SETTINGS && !uiMenu.IsMainInited))
         {
             uiMenu.InitGameOver();
-			ui_levelProgress.SetActive(true);
+			ui_levelProgress.SetActive(gameController.player.level != null);
         }
         else if (prevScreen == SCREEN_MAIN)
         {

@@ -60,7 +60,7 @@ public class UISettingsController : MonoBehaviour
 			return;
 
 		initialized = false;
-		popupLang.gameObject.SetActive(false);
+		popupLang.OnClose();
 
 		GameController.Instance.ShowGameobjects();
 		Camera.main.backgroundColor = prevCameraColor;
@@ -148,7 +148,7 @@ public class UISettingsController : MonoBehaviour
 		if (!initialized)
 			return;
 		
-		if (Input.GetKeyDown(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape) && !popupLang.isActiveAndEnabled)
 			uiController.OnSettingsBackClick();
 	}
 
