@@ -43,14 +43,14 @@ public class SettingsManager
       if (field.FieldType == typeof(float))
       {
         float fa;
-        float.TryParse(GameObject.Find("ed_" + str).GetComponent<InputField>().text, out fa);
+        if (!float.TryParse(GameObject.Find("ed_" + str).GetComponent<InputField>().text, out fa)) continue;
         field.SetValue(kv.Key, fa);
         SettingsStorage._[str] = fa;
       }
       else
       {
         int ia;
-        int.TryParse(GameObject.Find("ed_" + str).GetComponent<InputField>().text, out ia);
+        if (!int.TryParse(GameObject.Find("ed_" + str).GetComponent<InputField>().text, out ia)) continue;
         field.SetValue(kv.Key, ia);
         SettingsStorage._[str] = ia;
       }

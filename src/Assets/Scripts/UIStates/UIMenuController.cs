@@ -645,7 +645,7 @@ public class UIMenuController : MonoBehaviour
     public void DevApply()
     {
         double notificationDelay = -1;
-        double.TryParse(dev_panel.transform.Find("ed_notification_delay").GetComponent<UnityEngine.UI.InputField>().text, out notificationDelay);
+        if (!double.TryParse(dev_panel.transform.Find("ed_notification_delay").GetComponent<UnityEngine.UI.InputField>().text, out notificationDelay)) notificationDelay = -1;
         if (notificationDelay >= 0)
         {
             double prevDelay = GameSession.Instance.LocalNotificationDelay;
@@ -655,14 +655,14 @@ public class UIMenuController : MonoBehaviour
         }
 
         float adsDelay = -1;
-        float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<UnityEngine.UI.InputField>().text, out adsDelay);
+        if (!float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<UnityEngine.UI.InputField>().text, out adsDelay)) adsDelay = -1;
         if (adsDelay >= 0)
         {
             AdsController.Instance.IntersticialDelay = adsDelay;
         }
 
         float swLen = -1;
-        float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<UnityEngine.UI.InputField>().text, out swLen);
+        if (!float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<UnityEngine.UI.InputField>().text, out swLen)) swLen = -1;
         if (swLen >= 0)
         {
             GameController.Instance.skinsController.SwipeLength = swLen;
@@ -687,7 +687,9 @@ public class UIMenuController : MonoBehaviour
         }
 		if (dev_panel.transform.Find("cb_immortality").GetComponent<UnityEngine.UI.Toggle>().isOn)
 		{
-			GameController.Instance.player.Immmortal = GameController.Instance.skinsController.Immortal = true;
+			GameController.Instance.skinsController.Immortal = true;
+			if (GameController.Instance.player)
+				GameController.Instance.player.Immmortal = true;
         }
 
         dev_btnwin.gameObject.SetActive(dev_panel.transform.Find("cb_winbutton").GetComponent<UnityEngine.UI.Toggle>().isOn); 
