@@ -374,11 +374,12 @@ public class GameSession : MonoBehaviour
     {
         for (int i = 0; i < 3; i++)
         {
+            Socket socket = null;
             try
             {
                 IPAddress[] ipAddresses = Dns.GetHostEntry("pool.ntp.org").AddressList;
 
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 socket.Connect(new IPEndPoint(ipAddresses[0], 123));
                 socket.ReceiveTimeout = 1000;
                 
@@ -399,6 +400,7 @@ public class GameSession : MonoBehaviour
             }
             catch (Exception x)
             {
+                if (socket != null) socket.Close();
                 Debug.Log("Could not get NTP time");
                 Debug.Log(x);
                 System.Threading.Thread.Sleep(100);

@@ -119,6 +119,7 @@ public class SocketClient
     }
     catch (Exception e)
     {
+      ((Socket)ar.AsyncState).Close();
       Console.WriteLine(e.ToString());
     }
   }
@@ -186,6 +187,7 @@ public class SocketClient
     }
     catch (Exception e)
     {
+      ((Socket)ar.AsyncState).Close();
       Console.WriteLine(e.ToString());
     }
   }
