@@ -201,6 +201,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnMainSkinChanged += this.InitMain;
         GameSession.Instance.OnSkinExpired -= this.InitGameOver;
         GameSession.Instance.OnMainSkinChanged -= this.InitGameOver;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= this.OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += this.OnVideoRewardAvailability;
     }
 
@@ -214,6 +215,7 @@ public class UIMenuController : MonoBehaviour
         GameSession.Instance.OnMainSkinChanged -= this.InitMain;
         GameSession.Instance.OnSkinExpired += this.InitGameOver;
         GameSession.Instance.OnMainSkinChanged += this.InitGameOver;
+        AdsController.Instance.OnVideoRewardAvailabilityChanged -= this.OnVideoRewardAvailability;
         AdsController.Instance.OnVideoRewardAvailabilityChanged += this.OnVideoRewardAvailability;
     }
 
@@ -583,7 +585,10 @@ public class UIMenuController : MonoBehaviour
 		if (videoAction == AdsController.RewardedVideoAction.AddTime)
 		{
 			GameSession.Instance.AddVideoTime();
-			InitGameOver();
+			if (isMainInited)
+				InitMain();
+			else
+				InitGameOver();
 		}
 	}
 
@@ -640,7 +645,7 @@ public class UIMenuController : MonoBehaviour
     public void DevApply()
     {
         double notificationDelay = -1;
-        double.TryParse(dev_panel.transform.Find("ed_notification_delay").GetComponent<UnityEngine.UI.InputField>().text, out notificationDelay);
+        if (!double.TryParse(dev_panel.transform.Find("ed_notification_delay").GetComponent<UnityEngine.UI.InputField>().text, out notificationDelay)) notificationDelay = -1;
         if (notificationDelay >= 0)
         {
             double prevDelay = GameSession.Instance.LocalNotificationDelay;
@@ -650,14 +655,14 @@ public class UIMenuController : MonoBehaviour
         }
 
         float adsDelay = -1;
-        float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<UnityEngine.UI.InputField>().text, out adsDelay);
+        if (!float.TryParse(dev_panel.transform.Find("ed_ads_delay").GetComponent<UnityEngine.UI.InputField>().text, out adsDelay)) adsDelay = -1;
         if (adsDelay >= 0)
         {
             AdsController.Instance.IntersticialDelay = adsDelay;
         }
 
         float swLen = -1;
-        float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<UnityEngine.UI.InputField>().text, out swLen);
+        if (!float.TryParse(dev_panel.transform.Find("ed_swipelen").GetComponent<UnityEngine.UI.InputField>().text, out swLen)) swLen = -1;
         if (swLen >= 0)
         {
             GameController.Instance.skinsController.SwipeLength = swLen;
@@ -682,7 +687,9 @@ public class UIMenuController : MonoBehaviour
         }
 		if (dev_panel.transform.Find("cb_immortality").GetComponent<UnityEngine.UI.Toggle>().isOn)
 		{
-			GameController.Instance.player.Immmortal = GameController.Instance.skinsController.Immortal = true;
+			GameController.Instance.skinsController.Immortal = true;
+			if (GameController.Instance.player)
+				GameController.Instance.player.Immmortal = true;
         }
 
         dev_btnwin.gameObject.SetActive(dev_panel.transform.Find("cb_winbutton").GetComponent<UnityEngine.UI.Toggle>().isOn); 
