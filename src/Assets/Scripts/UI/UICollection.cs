@@ -657,7 +657,7 @@ public class UICollection : MonoBehaviour
 		if (prevScreen == "GAME_OVER")
 		{
 			UIController.Instance.uiMenu.InitGameOver();
-			UIController.Instance.ui_levelProgress.gameObject.SetActive(true);
+			UIController.Instance.ui_levelProgress.gameObject.SetActive(GameController.Instance.player.level != null);
 			UIController.Instance.ui_menu_gameover.gameObject.SetActive(true);
 			UIController.Instance.ui_menu_main.gameObject.SetActive(false);
 			UIController.Instance.Screen = "GAME_OVER";
