@@ -74,7 +74,7 @@ public class GameController : MonoBehaviour
 
     public TitleObject Title;
 
-    float GameStartTime;
+    float SessionTime;
     int SessionSeconds;
     public Text ui_lbl_timer;
     public Text ui_lbl_dir;
@@ -123,7 +123,7 @@ public class GameController : MonoBehaviour
 			{
 				return 1;
 			}
-			return Mathf.Clamp01( (float)playerRowsPassedCount / (float)player.level.Length );
+			return Mathf.Clamp01( (float)playerRowsPassedCount / player.level.Length );
 		}
 	}
 
@@ -228,10 +228,10 @@ public class GameController : MonoBehaviour
 
         if (isGameOvered || isGamePaused ) return;
         // --- ingame clock ---
-        GameStartTime += Time.unscaledDeltaTime;
-        if (GameStartTime - SessionSeconds >= 1)
+        SessionTime += Time.unscaledDeltaTime;
+        if (SessionTime - SessionSeconds >= 1)
         {
-            SessionSeconds = (int)GameStartTime;
+            SessionSeconds = (int)SessionTime;
             ui_lbl_timer.text = (SessionSeconds / 60) + ":" + (SessionSeconds % 60).ToString("00");
         }
     }
@@ -245,7 +245,7 @@ public class GameController : MonoBehaviour
 
         if (player == null)
         {
-            player = (Player)GameObject.FindWithTag("Player").GetComponent<Player>();
+            player = GameObject.FindWithTag("Player").GetComponent<Player>();
             player.LoadAssets();
             mainCamera.target =player.transform;
 
@@ -762,7 +762,7 @@ public class GameController : MonoBehaviour
 
         Player newPlayer = skinsController.GetPrefabForGame(skinPrefab);
 
-        player = (Player)Instantiate(newPlayer, playerPos, Quaternion.identity);
+        player = Instantiate(newPlayer, playerPos, Quaternion.identity);
         player.gameObject.SetActive(true);
 
         player.LoadAssets();
@@ -814,7 +814,7 @@ public class GameController : MonoBehaviour
     {
         AdsController.Instance.UnPauseStuff();
         SfxController.Instance.ChangeMusicTrack(true,true);
-        GameStartTime = 0.0f;
+        SessionTime = 0.0f;
         SessionSeconds = 0;
         mainCamera.enabled = true;
 
