@@ -65,7 +65,7 @@ public class PrefabPool : MonoBehaviour
     {
         for (int i = 0; i < count; ++i)
         {
-            GameObject obj = Instantiate(prefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject obj = Instantiate(prefab.gameObject, Vector3.zero, Quaternion.identity);
             obj.transform.SetParent(container);
             obj.gameObject.SetActive(false);
             if (_Debug)

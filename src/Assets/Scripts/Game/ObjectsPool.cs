@@ -29,7 +29,7 @@ public class ObjectsPool : MonoBehaviour
 			if (po == null)
 				po = prefab.AddComponent<PooledObject>();
 
-			PrefabPool pool = (PrefabPool)Instantiate(_instance.poolPrefab);
+			PrefabPool pool = Instantiate(_instance.poolPrefab);
 			pool.InitialCount = po.PoolInitialCount > 0 ? po.PoolInitialCount : _instance.InitialCount;
             
 			pool.prefab = po;
