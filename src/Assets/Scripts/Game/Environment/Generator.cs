@@ -200,24 +200,24 @@ public class Generator : MonoBehaviour
 			debugMessages[i] = new string[cols];
 		}
 
-        var randomizer = new Dictionary<int, float>();
+        var weights = new Dictionary<int, float>();
 
         if (EnabledStandartGeneration)
         {
-            randomizer.Add(1, StandartGenWeight);
+            weights.Add(1, StandartGenWeight);
         }
 
         if (EnableOldBlocks)
         {
-            randomizer.Add(2, OldBlocksWeight);
+            weights.Add(2, OldBlocksWeight);
         }
 
         if (EnableNewBlocks)
         {
-            randomizer.Add(3, NewBlocksWeight);
+            weights.Add(3, NewBlocksWeight);
         }
 
-        genRandomizer = WeightedRandomizer.From(randomizer);
+        genRandomizer = WeightedRandomizer.From(weights);
     }
 
 
@@ -496,8 +496,7 @@ public class Generator : MonoBehaviour
                 return null;
             }
 
-            var bc = randomizer[ColsInARow - 2].TakeOne();
-            return bc;
+            return randomizer[ColsInARow - 2].TakeOne();
         }
     }
 
