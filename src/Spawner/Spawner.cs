@@ -359,13 +359,13 @@ public class Spawner : MonoBehaviour {
         int lastSpawnedRowsInADirection = SpawnedRowsInADirection;
 
         // saving old state
-        PlatformsRow lastSpawnedPlatform = this.lastSpawnedRow;
-        PlatformsRow rowToD = rowToDestroy;
-        int rowToDC = rowToDestroyCounter;
+        PlatformsRow oldLastSpawnedRow = this.lastSpawnedRow;
+        PlatformsRow oldRowToDestroy = rowToDestroy;
+        int oldRowToDestroyCounter = rowToDestroyCounter;
 
         Vector3 rowPosition = rowPos;
         int oldLoweredCols = loweredLastCols;
-        bool oldDBG = DisableBackground;
+        bool oldDisableBackground = DisableBackground;
         bool oldNoBlocks = noBlocks;
 
         // setting new state
@@ -416,14 +416,14 @@ public class Spawner : MonoBehaviour {
         // restoring old states
         generator = CurrentLevel ? LevelsGenerator : Generator;
         container = Container.transform;
-        DisableBackground = oldDBG;
+        DisableBackground = oldDisableBackground;
         rowPos = rowPosition;
 
         SpawnedRowsInADirection = lastSpawnedRowsInADirection;
         lastRowID = lastID;
-        lastSpawnedRow = lastSpawnedPlatform;
-        rowToDestroy = rowToD;
-        rowToDestroyCounter = rowToDC;
+        lastSpawnedRow = oldLastSpawnedRow;
+        rowToDestroy = oldRowToDestroy;
+        rowToDestroyCounter = oldRowToDestroyCounter;
         loweredLastCols = oldLoweredCols;
         noBlocks = oldNoBlocks;
     }
@@ -434,13 +434,13 @@ public class Spawner : MonoBehaviour {
         int lastSpawnedRowsInADirection = SpawnedRowsInADirection;
 
         // saving old state
-        PlatformsRow lastSpawnedPlatform = this.lastSpawnedRow;
-        PlatformsRow rowToD = rowToDestroy;
-        int rowToDC = rowToDestroyCounter;
+        PlatformsRow oldLastSpawnedRow = this.lastSpawnedRow;
+        PlatformsRow oldRowToDestroy = rowToDestroy;
+        int oldRowToDestroyCounter = rowToDestroyCounter;
 
         Vector3 rowPosition = rowPos;
         int oldLoweredCols = loweredLastCols;
-        bool oldDBG = DisableBackground;
+        bool oldDisableBackground = DisableBackground;
         bool oldNoBlocks = noBlocks;
 
         // setting new state
@@ -492,14 +492,14 @@ public class Spawner : MonoBehaviour {
         // restoring old states
         generator = CurrentLevel ? LevelsGenerator : Generator;
         container = Container.transform;
-        DisableBackground = oldDBG;
+        DisableBackground = oldDisableBackground;
         rowPos = rowPosition;
 
         SpawnedRowsInADirection = lastSpawnedRowsInADirection;
         lastRowID = lastID;
-        lastSpawnedRow = lastSpawnedPlatform;
-        rowToDestroy = rowToD;
-        rowToDestroyCounter = rowToDC;
+        lastSpawnedRow = oldLastSpawnedRow;
+        rowToDestroy = oldRowToDestroy;
+        rowToDestroyCounter = oldRowToDestroyCounter;
         loweredLastCols = oldLoweredCols;
         noBlocks = oldNoBlocks;
 
