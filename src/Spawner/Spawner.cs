@@ -1589,15 +1589,15 @@ public class Spawner : MonoBehaviour {
         lastDirChangePlatform = null;
         coinsInLevelCounter = 0;
         ColsCountChangeOffset = 4;
-        if (CurrentLevel && (CurrentLevel as Level).ColsCountChangeOffset >= 0)
+        if (CurrentLevel && CurrentLevel.ColsCountChangeOffset >= 0)
         {
-            this.ColsCountChangeOffset = (CurrentLevel as Level).ColsCountChangeOffset;
+            this.ColsCountChangeOffset = CurrentLevel.ColsCountChangeOffset;
         }
 
         int prespawnRowsCount = PrespawnRowsCount;
         if (this.SpawnWholeLevel)
         {
-            prespawnRowsCount = (CurrentLevel as Level).Length + 15;
+            prespawnRowsCount = CurrentLevel.Length + 15;
         }
         else if (curTheme && curTheme.OverrideSpawnRowsCount > 0)
         {
