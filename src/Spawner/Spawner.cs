@@ -228,28 +228,28 @@ public class Spawner : MonoBehaviour {
 
         Vector3 LTB   = new Vector3(Center.x - Extents.x, Center.y + Extents.y, Center.z - Extents.z);
         Vector3 RTB   = new Vector3(Center.x + Extents.x, Center.y + Extents.y, Center.z - Extents.z);
-        Vector3 RBB   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z - Extents.z);
-        Vector3 LBB   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z - Extents.z);
+        Vector3 LBB   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z - Extents.z);
+        Vector3 RBB   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z - Extents.z);
         Vector3 LTF   = new Vector3(Center.x - Extents.x, Center.y + Extents.y, Center.z + Extents.z);
         Vector3 RTF   = new Vector3(Center.x + Extents.x, Center.y + Extents.y, Center.z + Extents.z);
-        Vector3 RBF   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z + Extents.z);
-        Vector3 LBF   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z + Extents.z);
+        Vector3 LBF   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z + Extents.z);
+        Vector3 RBF   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z + Extents.z);
         float time = 120;
 
         Debug.DrawLine(LTB, RTB, color, time);
-        Debug.DrawLine(RTB, LBB, color, time);
-        Debug.DrawLine(LBB, RBB, color, time);
-        Debug.DrawLine(RBB, LTB, color, time);
+        Debug.DrawLine(RTB, RBB, color, time);
+        Debug.DrawLine(RBB, LBB, color, time);
+        Debug.DrawLine(LBB, LTB, color, time);
 
         Debug.DrawLine(LTF, RTF, color, time);
-        Debug.DrawLine(RTF, LBF, color, time);
-        Debug.DrawLine(LBF, RBF, color, time);
-        Debug.DrawLine(RBF, LTF, color, time);
+        Debug.DrawLine(RTF, RBF, color, time);
+        Debug.DrawLine(RBF, LBF, color, time);
+        Debug.DrawLine(LBF, LTF, color, time);
 
         Debug.DrawLine(LTB, LTF, color, time);
         Debug.DrawLine(RTB, RTF, color, time);
-        Debug.DrawLine(LBB, LBF, color, time);
         Debug.DrawLine(RBB, RBF, color, time);
+        Debug.DrawLine(LBB, LBF, color, time);
     }
 
     void GetNewColsCount()
