@@ -228,28 +228,28 @@ public class Spawner : MonoBehaviour {
 
         Vector3 LTB   = new Vector3(Center.x - Extents.x, Center.y + Extents.y, Center.z - Extents.z);
         Vector3 RTB   = new Vector3(Center.x + Extents.x, Center.y + Extents.y, Center.z - Extents.z);
-        Vector3 RBB   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z - Extents.z);
-        Vector3 LBB   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z - Extents.z);
+        Vector3 LBB   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z - Extents.z);
+        Vector3 RBB   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z - Extents.z);
         Vector3 LTF   = new Vector3(Center.x - Extents.x, Center.y + Extents.y, Center.z + Extents.z);
         Vector3 RTF   = new Vector3(Center.x + Extents.x, Center.y + Extents.y, Center.z + Extents.z);
-        Vector3 RBF   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z + Extents.z);
-        Vector3 LBF   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z + Extents.z);
+        Vector3 LBF   = new Vector3(Center.x - Extents.x, Center.y - Extents.y, Center.z + Extents.z);
+        Vector3 RBF   = new Vector3(Center.x + Extents.x, Center.y - Extents.y, Center.z + Extents.z);
         float time = 120;
 
         Debug.DrawLine(LTB, RTB, color, time);
-        Debug.DrawLine(RTB, LBB, color, time);
-        Debug.DrawLine(LBB, RBB, color, time);
-        Debug.DrawLine(RBB, LTB, color, time);
+        Debug.DrawLine(RTB, RBB, color, time);
+        Debug.DrawLine(RBB, LBB, color, time);
+        Debug.DrawLine(LBB, LTB, color, time);
 
         Debug.DrawLine(LTF, RTF, color, time);
-        Debug.DrawLine(RTF, LBF, color, time);
-        Debug.DrawLine(LBF, RBF, color, time);
-        Debug.DrawLine(RBF, LTF, color, time);
+        Debug.DrawLine(RTF, RBF, color, time);
+        Debug.DrawLine(RBF, LBF, color, time);
+        Debug.DrawLine(LBF, LTF, color, time);
 
         Debug.DrawLine(LTB, LTF, color, time);
         Debug.DrawLine(RTB, RTF, color, time);
-        Debug.DrawLine(LBB, LBF, color, time);
         Debug.DrawLine(RBB, RBF, color, time);
+        Debug.DrawLine(LBB, LBF, color, time);
     }
 
     void GetNewColsCount()
@@ -359,13 +359,13 @@ public class Spawner : MonoBehaviour {
         int lastSpawnedRowsInADirection = SpawnedRowsInADirection;
 
         // saving old state
-        PlatformsRow lastSpawnedPlatform = this.lastSpawnedRow;
-        PlatformsRow rowToD = rowToDestroy;
-        int rowToDC = rowToDestroyCounter;
+        PlatformsRow oldLastSpawnedRow = this.lastSpawnedRow;
+        PlatformsRow oldRowToDestroy = rowToDestroy;
+        int oldRowToDestroyCounter = rowToDestroyCounter;
 
         Vector3 rowPosition = rowPos;
         int oldLoweredCols = loweredLastCols;
-        bool oldDBG = DisableBackground;
+        bool oldDisableBackground = DisableBackground;
         bool oldNoBlocks = noBlocks;
 
         // setting new state
@@ -416,14 +416,14 @@ public class Spawner : MonoBehaviour {
         // restoring old states
         generator = CurrentLevel ? LevelsGenerator : Generator;
         container = Container.transform;
-        DisableBackground = oldDBG;
+        DisableBackground = oldDisableBackground;
         rowPos = rowPosition;
 
         SpawnedRowsInADirection = lastSpawnedRowsInADirection;
         lastRowID = lastID;
-        lastSpawnedRow = lastSpawnedPlatform;
-        rowToDestroy = rowToD;
-        rowToDestroyCounter = rowToDC;
+        lastSpawnedRow = oldLastSpawnedRow;
+        rowToDestroy = oldRowToDestroy;
+        rowToDestroyCounter = oldRowToDestroyCounter;
         loweredLastCols = oldLoweredCols;
         noBlocks = oldNoBlocks;
     }
@@ -434,13 +434,13 @@ public class Spawner : MonoBehaviour {
         int lastSpawnedRowsInADirection = SpawnedRowsInADirection;
 
         // saving old state
-        PlatformsRow lastSpawnedPlatform = this.lastSpawnedRow;
-        PlatformsRow rowToD = rowToDestroy;
-        int rowToDC = rowToDestroyCounter;
+        PlatformsRow oldLastSpawnedRow = this.lastSpawnedRow;
+        PlatformsRow oldRowToDestroy = rowToDestroy;
+        int oldRowToDestroyCounter = rowToDestroyCounter;
 
         Vector3 rowPosition = rowPos;
         int oldLoweredCols = loweredLastCols;
-        bool oldDBG = DisableBackground;
+        bool oldDisableBackground = DisableBackground;
         bool oldNoBlocks = noBlocks;
 
         // setting new state
@@ -492,14 +492,14 @@ public class Spawner : MonoBehaviour {
         // restoring old states
         generator = CurrentLevel ? LevelsGenerator : Generator;
         container = Container.transform;
-        DisableBackground = oldDBG;
+        DisableBackground = oldDisableBackground;
         rowPos = rowPosition;
 
         SpawnedRowsInADirection = lastSpawnedRowsInADirection;
         lastRowID = lastID;
-        lastSpawnedRow = lastSpawnedPlatform;
-        rowToDestroy = rowToD;
-        rowToDestroyCounter = rowToDC;
+        lastSpawnedRow = oldLastSpawnedRow;
+        rowToDestroy = oldRowToDestroy;
+        rowToDestroyCounter = oldRowToDestroyCounter;
         loweredLastCols = oldLoweredCols;
         noBlocks = oldNoBlocks;
 
@@ -1589,15 +1589,15 @@ public class Spawner : MonoBehaviour {
         lastDirChangePlatform = null;
         coinsInLevelCounter = 0;
         ColsCountChangeOffset = 4;
-        if (CurrentLevel && (CurrentLevel as Level).ColsCountChangeOffset >= 0)
+        if (CurrentLevel && CurrentLevel.ColsCountChangeOffset >= 0)
         {
-            this.ColsCountChangeOffset = (CurrentLevel as Level).ColsCountChangeOffset;
+            this.ColsCountChangeOffset = CurrentLevel.ColsCountChangeOffset;
         }
 
         int prespawnRowsCount = PrespawnRowsCount;
         if (this.SpawnWholeLevel)
         {
-            prespawnRowsCount = (CurrentLevel as Level).Length + 15;
+            prespawnRowsCount = CurrentLevel.Length + 15;
         }
         else if (curTheme && curTheme.OverrideSpawnRowsCount > 0)
         {
