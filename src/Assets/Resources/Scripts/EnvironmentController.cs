@@ -104,7 +104,7 @@ public class EnvironmentController : MonoBehaviour
 
 				if (theme.SkyPrefab)
 				{
-					Transform t = ((GameObject)Instantiate(theme.SkyPrefab.gameObject)).transform;
+					Transform t = Instantiate(theme.SkyPrefab.gameObject).transform;
 					Sky = t.gameObject;
 
 					this.SkyMovers = t.GetComponentsInChildren<SkyMover>();

@@ -66,7 +66,7 @@ public class SkinsManager : MonoBehaviour
 		}
 		for (var i = 0; i < loadedFromResources.Length; ++i) {
 			//hide child skins
-			playerPrefabs[i] = (GameObject.Instantiate((loadedFromResources[i]).gameObject) as GameObject).GetComponent<Player>();
+			playerPrefabs[i] = GameObject.Instantiate(loadedFromResources[i].gameObject).GetComponent<Player>();
 			playerPrefabs[i].gameObject.SetActive(true);
 			playerPrefabs[i].name = playerPrefabs[i].name.Replace("(Clone)", string.Empty);
 			playerPrefabs[i].gameObject.hideFlags = HideFlags.HideInHierarchy;
