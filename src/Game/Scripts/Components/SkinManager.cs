@@ -135,7 +135,7 @@ public class SkinsManager : MonoBehaviour
 			}
 		}
 
-		if (count != 3) {
+		if (count != CrystalsCountPerLevel) {
 			Debug.Log (playerprefab + " " + count);
 		}
 	}
