@@ -199,9 +199,7 @@ public class DirectionChanger : MonoBehaviour
             return;
         }
 
-        Quaternion x = DirRotation;
-
-        PlayerTrigger playerTrigger = ObjectsPool.Spawn(triggerPrefab, pos, x).GetComponent<PlayerTrigger>();
+        PlayerTrigger playerTrigger = ObjectsPool.Spawn(triggerPrefab, pos, DirRotation).GetComponent<PlayerTrigger>();
 
         playerTrigger.transform.localScale = new Vector3(0.6f, 1f, spawner.ColsInARow * 1.7f);
         playerTrigger.Direction = _Direction;
@@ -369,13 +367,13 @@ public class DirectionChanger : MonoBehaviour
         noTriggers = false;
         _IsLeft = false;
 
-        bool ch = Randomizer.value < DangerChangeChance && spawner.ColsInARow < 4 && ColsInARow < 4;
+        bool dangerChange = Randomizer.value < DangerChangeChance && spawner.ColsInARow < 4 && ColsInARow < 4;
 
         if (Direction == Vector3.right)
         {
             if (DirRotationEuler == new Vector3(-90, 0, 0))
             {
-                rndDir = getRandomIndex(4 - (ch? 0 : 2), 0);
+                rndDir = getRandomIndex(4 - (dangerChange? 0 : 2), 0);
 
                 if (DisableBackDirections)
                     rndDir = 0;
@@ -422,7 +420,7 @@ public class DirectionChanger : MonoBehaviour
             }
             else
             {
-                rndDir = getRandomIndex(5 - (ch? 0 : 2), 1);
+                rndDir = getRandomIndex(5 - (dangerChange? 0 : 2), 1);
 
                 if (DisableBackDirections && rndDir == 2)
                     rndDir = Randomizer.Range(0, 2);
@@ -486,7 +484,7 @@ public class DirectionChanger : MonoBehaviour
         {
             if (DirRotationEuler == new Vector3(0, 90, 0))
             {
-                rndDir = getRandomIndex(3 - (ch? 0 : 2), 6);
+                rndDir = getRandomIndex(3 - (dangerChange? 0 : 2), 6);
 
                 if (forceDir != Directions.None)
                     rndDir = -1;
@@ -521,7 +519,7 @@ public class DirectionChanger : MonoBehaviour
             if (DirRotationEuler == new Vector3(-90, 90, 0))
             {
 
-                rndDir = getRandomIndex(3 - (ch? 0 : 1), 2);
+                rndDir = getRandomIndex(3 - (dangerChange? 0 : 1), 2);
 
                 if (forceDir != Directions.None)
                     rndDir = -1;
@@ -559,7 +557,7 @@ public class DirectionChanger : MonoBehaviour
         {
             if (DirRotationEuler == new Vector3(0, -90, 0))
             {
-                rndDir = getRandomIndex(4 - (ch? 0 : 2), 3);
+                rndDir = getRandomIndex(4 - (dangerChange? 0 : 2), 3);
 
                 if (forceDir != Directions.None)
                     rndDir = -1;
@@ -602,7 +600,7 @@ public class DirectionChanger : MonoBehaviour
             }
             if (DirRotationEuler == new Vector3(90, -90, 0))
             {
-                rndDir = getRandomIndex(2 - (ch ? 0 : 1), 7);
+                rndDir = getRandomIndex(2 - (dangerChange ? 0 : 1), 7);
 
                 if (forceDir != Directions.None)
                     rndDir = -1;
@@ -631,7 +629,7 @@ public class DirectionChanger : MonoBehaviour
         {
             if (DirRotationEuler == new Vector3(0, 0, 90))
             {
-                rndDir = getRandomIndex(4 - (ch? 0 : 2), 4);
+                rndDir = getRandomIndex(4 - (dangerChange? 0 : 2), 4);
 
                 if (spawner.Generator.BecnchmarkMode)
                     rndDir = 0;
@@ -694,7 +692,7 @@ public class DirectionChanger : MonoBehaviour
             }
             if (DirRotationEuler == new Vector3(0, -90, 90))
             {
-                rndDir = getRandomIndex(4 - (ch? 0 : 2), 5);
+                rndDir = getRandomIndex(4 - (dangerChange? 0 : 2), 5);
 
                 if (forceDir != Directions.None)
                     rndDir = -1;
