@@ -297,8 +297,7 @@ public class Player : MonoBehaviour
 	        }
 	
 	
-	        var c = new string[] { "Rows" };
-	        rowsLayer = LayerMask.GetMask(c);
+	        rowsLayer = LayerMask.GetMask(new string[] { "Rows" });
 	
 	        if (ColorSchemasIndices.Length > 0)
 	        {
@@ -399,14 +398,8 @@ public class Player : MonoBehaviour
 
         int swipe = -777;
 
-        var dt = KeyCode.D;
-        var right = KeyCode.RightArrow;
-
-        var left = KeyCode.LeftArrow;
-        var at = KeyCode.A;
-
-        var swipeLeft = Input.GetKeyDown(left) || Input.GetKeyDown(at);
-        var swipeRight = Input.GetKeyDown(right) || Input.GetKeyDown(dt);
+        var swipeLeft = Input.GetKeyDown(KeyCode.LeftArrow) || Input.GetKeyDown(KeyCode.A);
+        var swipeRight = Input.GetKeyDown(KeyCode.RightArrow) || Input.GetKeyDown(KeyCode.D);
 
 
         if (DetectSwipe())
@@ -759,7 +752,7 @@ public class Player : MonoBehaviour
             {AnalyticsParams.DIED_CAUSE, isFalling ? "Fell" : "Crashed"},
             {AnalyticsParams.DIED_COL, currentCol.ToString()},
             {AnalyticsParams.DIED_PERC, progress.ToString()},
-            {AnalyticsParams.DIED_PERCRANGE, range.ToString()},
+            {AnalyticsParams.DIED_PERCRANGE, range},
             {AnalyticsParams.CRYSTALS, gameController.coinsCollectCounterCnt.ToString()},
             {AnalyticsParams.DIED_LASTSWIPE, lastSwipe > 0 ? "left" : lastSwipe < 0 ? "right" : string.Empty},
         };
@@ -1197,23 +1190,23 @@ public class Player : MonoBehaviour
         {
             if (isFalling)
                 return;
-            var k = coll.GetComponent<PlatformEmpty>();
-            if (!k)
+            var emptyPlatform = coll.GetComponent<PlatformEmpty>();
+            if (!emptyPlatform)
                 return;
 
-            if (Immmortal || !k.IsActive)
+            if (Immmortal || !emptyPlatform.IsActive)
             {
-                if (IsFlying && k.parentRow.ID > flightStartRowID + 1)
+                if (IsFlying && emptyPlatform.parentRow.ID > flightStartRowID + 1)
                 {
                     StopFlying();
                 }
                 return;
             }
-            if (!k.IsActive || (!k.DontCheckDirection && (k.parentRow.Direction != MovingDirection || k.parentRow.transform.rotation != transform.rotation)))
+            if (!emptyPlatform.IsActive || (!emptyPlatform.DontCheckDirection && (emptyPlatform.parentRow.Direction != MovingDirection || emptyPlatform.parentRow.transform.rotation != transform.rotation)))
                 return;
 
 
-            FallFromRoad(k, Vector3.down);
+            FallFromRoad(emptyPlatform, Vector3.down);
         }
     }
 
@@ -1287,8 +1280,7 @@ public class Player : MonoBehaviour
         rg.velocity = MovingDirection * Speed;
         if (this.WeatherEffect != null) this.WeatherEffect.OnPlayerChangedDirection();
         int dowmMod = (transform.rotation.eulerAngles.z == 90 && transform.rotation.eulerAngles.y == 90) ? -1 : 1;
-        Vector3 floorDir = transform.rotation * new Vector3(0, -dowmMod, 0);
-        floorDirection = floorDir;
+        floorDirection = transform.rotation * new Vector3(0, -dowmMod, 0);
 
         PlatformsRow r = currentRow;
 
