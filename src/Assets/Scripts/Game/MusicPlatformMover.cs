@@ -23,10 +23,10 @@ public class MusicPlatformMover : MonoBehaviour
 
 			targetPos = startPosition;
 			targetPos.y = startPosition.y + prev;
-			float rnd = MusicVisualizer.RandomHeight;
-			if (rnd != 0f)
+			float randomHeight = MusicVisualizer.RandomHeight;
+			if (randomHeight != 0f)
 			{
-				targetPos.y += Random.Range(-rnd, rnd);
+				targetPos.y += Random.Range(-randomHeight, randomHeight);
 			}
 		}
 
