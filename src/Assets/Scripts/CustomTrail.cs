@@ -96,7 +96,6 @@ public class CustomTrail : MonoBehaviour
             halfHeight = heightStart / 2;
         } 
 
-        TronTrailSection lastSection = sections[0];
         Matrix4x4 localSpaceTransform = transform.worldToLocalMatrix;
         for (int i = 0; i < sections.Count; i++)
         {
@@ -200,7 +199,6 @@ public class CustomTrailVolume : CustomTrail
             triangles = new int[(sections.Count - 1) * 4 * 3];
         }
 
-        TronTrailSection lastSection = sections[0];
         Matrix4x4 localSpaceTransform = transform.worldToLocalMatrix;
         for (int i = 0; i < sections.Count; i++)
         {
