@@ -14,7 +14,7 @@ public class SkinRandomizer : MonoBehaviour
 
     private List<Player> skins;
 
-    private List<int> lastSkins;
+    private List<int> lastDropRatings;
 
     private int keepLastDropsCount = 20;
 
@@ -59,11 +59,11 @@ public class SkinRandomizer : MonoBehaviour
         //load data
         fisrtSkinIndex = PlayerPrefs.GetInt("SkinMachuneFirstSkinsIDsIndex", 0);
 
-        lastSkins = new List<int>(PlayerPrefsX.GetIntArray("skinsrandomizer_lastskins", 0, 0));
+        lastDropRatings = new List<int>(PlayerPrefsX.GetIntArray("skinsrandomizer_lastskins", 0, 0));
 
-        if (lastSkins.Capacity < keepLastDropsCount)
+        if (lastDropRatings.Capacity < keepLastDropsCount)
         {
-            lastSkins.Capacity = keepLastDropsCount;
+            lastDropRatings.Capacity = keepLastDropsCount;
         }
 
         isHardCompleted = PlayerPrefsX.GetBool(PLAYER_COMPLETED_HARD, false);
@@ -105,13 +105,12 @@ public class SkinRandomizer : MonoBehaviour
 
     public void Save()
     {
-        if (lastSkins.Count > keepLastDropsCount)
+        if (lastDropRatings.Count > keepLastDropsCount)
         {
-            lastSkins.RemoveRange(0, lastSkins.Count - keepLastDropsCount);
+            lastDropRatings.RemoveRange(0, lastDropRatings.Count - keepLastDropsCount);
         }
 
-        int[] arr = lastSkins.ToArray();
-        PlayerPrefsX.SetIntArray("skinsrandomizer_lastskins", arr);
+        PlayerPrefsX.SetIntArray("skinsrandomizer_lastskins", lastDropRatings.ToArray());
 
         PlayerPrefs.SetInt("SkinMachuneFirstSkinsIDsIndex", fisrtSkinIndex);
 
@@ -145,9 +144,9 @@ public class SkinRandomizer : MonoBehaviour
     private int findLastDroppedIndex(int rating, int checkCountMax)
     {
         int lastRatingInd = -1;
-        for (int i = lastSkins.Count - 1; i >= Mathf.Max(0, lastSkins.Count - checkCountMax + 1); --i)
+        for (int i = lastDropRatings.Count - 1; i >= Mathf.Max(0, lastDropRatings.Count - checkCountMax + 1); --i)
         {
-            if (lastSkins[i] == rating)
+            if (lastDropRatings[i] == rating)
             {
                 lastRatingInd = i;
                 break;
@@ -166,7 +165,7 @@ public class SkinRandomizer : MonoBehaviour
         // if such Rating never dropped before
         if (lastRatingInd < 0)
         {
-            if (lastSkins.Count >= checkCountMax && randomizer.IsNotEmpty)
+            if (lastDropRatings.Count >= checkCountMax && randomizer.IsNotEmpty)
             {
                 res = randomizer.TakeOne();
             }
@@ -179,7 +178,7 @@ public class SkinRandomizer : MonoBehaviour
         // if we got new random
         if (res != null)
         {
-            int skipCount = lastRatingInd >= 0 ? lastSkins.Count - lastRatingInd - 1 : -1;
+            int skipCount = lastRatingInd >= 0 ? lastDropRatings.Count - lastRatingInd - 1 : -1;
 
             // if of this rating,
             if (res.Rating == (SkinRating)rating && skipCount >= 0 && skipCount < checkCountMin)
@@ -252,7 +251,7 @@ public class SkinRandomizer : MonoBehaviour
         }
         if (res != null)
         {
-            lastSkins.Add((int)res.Rating);
+            lastDropRatings.Add((int)res.Rating);
         }
         else
         {
