@@ -250,8 +250,7 @@ public class SkinsManager : MonoBehaviour
 	}
 
 	void LoadUnlockedSkinsIDs(){
-		int[] unlockedSkinsIDs = PlayerPrefsX.GetIntArray("UnlockedSkins", -1, 0);
-		unlockedSkinIDs = new List<int>(unlockedSkinsIDs);
+		unlockedSkinIDs = new List<int>(PlayerPrefsX.GetIntArray("UnlockedSkins", -1, 0));
 	}
 
 	public void UnloadPlayerPrefabs() {
