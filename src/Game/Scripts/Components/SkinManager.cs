@@ -66,7 +66,7 @@ public class SkinsManager : MonoBehaviour
 		}
 		for (var i = 0; i < loadedFromResources.Length; ++i) {
 			//hide child skins
-			playerPrefabs[i] = (GameObject.Instantiate((loadedFromResources[i]).gameObject) as GameObject).GetComponent<Player>();
+			playerPrefabs[i] = GameObject.Instantiate(loadedFromResources[i].gameObject).GetComponent<Player>();
 			playerPrefabs[i].gameObject.SetActive(true);
 			playerPrefabs[i].name = playerPrefabs[i].name.Replace("(Clone)", string.Empty);
 			playerPrefabs[i].gameObject.hideFlags = HideFlags.HideInHierarchy;
@@ -135,7 +135,7 @@ public class SkinsManager : MonoBehaviour
 			}
 		}
 
-		if (count != 3) {
+		if (count != CrystalsCountPerLevel) {
 			Debug.Log (playerprefab + " " + count);
 		}
 	}
@@ -250,8 +250,7 @@ public class SkinsManager : MonoBehaviour
 	}
 
 	void LoadUnlockedSkinsIDs(){
-		int[] unlockedSkinsIDs = PlayerPrefsX.GetIntArray("UnlockedSkins", -1, 0);
-		unlockedSkinIDs = new List<int>(unlockedSkinsIDs);
+		unlockedSkinIDs = new List<int>(PlayerPrefsX.GetIntArray("UnlockedSkins", -1, 0));
 	}
 
 	public void UnloadPlayerPrefabs() {
