@@ -42,14 +42,14 @@ public class PlatformsRow : MonoBehaviour, IPooledObject
     }
 
     public int ID;
-    bool destrFlag;
-    bool destrFlag2;
+    bool isMarkedAsDestructable;
+    bool isDestroyed;
 
     public void ResetToInitialState()
     {
         ID = -1;
-        destrFlag = false;
-        destrFlag2 = false;
+        isMarkedAsDestructable = false;
+        isDestroyed = false;
         rowCodes = debugInfo = String.Empty;
         Direction = Vector3.right;
         NoTiledMove = false;
@@ -70,11 +70,11 @@ public class PlatformsRow : MonoBehaviour, IPooledObject
 
     public void MarkAsDestructable(bool destroyPrevRow = true, bool destroyImmidiatly = false)
     {
-        if (destrFlag)
+        if (isMarkedAsDestructable)
         {
             return;
         }
-        destrFlag = true;
+        isMarkedAsDestructable = true;
         if (destroyImmidiatly)
         {
             DestroyRow(destroyPrevRow);
@@ -87,11 +87,11 @@ public class PlatformsRow : MonoBehaviour, IPooledObject
 
     public void DestroyRow(bool destroyPrevRow = true)
     {
-        if (destrFlag2)
+        if (isDestroyed)
         {
             return;
         }
-        destrFlag2 = true;
+        isDestroyed = true;
         if (prevRow && destroyPrevRow)
         {
             prevRow.MarkAsDestructable();
@@ -108,22 +108,22 @@ public class PlatformsRow : MonoBehaviour, IPooledObject
             spawn.SpawnRow(false, false);
         }
 
-        var gos = GetComponentsInChildren<PooledObject>(true);
-        bool obstocleErro = false;
-        foreach (var go in gos)
+        var pooledObjects = GetComponentsInChildren<PooledObject>(true);
+        bool rowReturnedToPool = false;
+        foreach (var pooledObject in pooledObjects)
         {
-            var _go = go.gameObject;
-            if (go.Pool == null)
+            var go = pooledObject.gameObject;
+            if (pooledObject.Pool == null)
             {
-                Destroy(_go);
+                Destroy(go);
             }
             else
             {
-                if (_go.GetInstanceID() == gameObject.GetInstanceID())
+                if (go.GetInstanceID() == gameObject.GetInstanceID())
                 {
-                    obstocleErro = true;
+                    rowReturnedToPool = true;
                 }
-                go.Pool.ReturnToPool(_go);
+                pooledObject.Pool.ReturnToPool(go);
             }
 
         }
@@ -133,7 +133,7 @@ public class PlatformsRow : MonoBehaviour, IPooledObject
             Destroy(transform.GetChild(i).gameObject);
         }
 
-        if (!obstocleErro)
+        if (!rowReturnedToPool)
         {
             Debug.Log("no pool row", gameObject);
         }
