@@ -138,15 +138,15 @@ public class PlatformBridgeDiscrete : PlatformBase
             isActive = true;
             if (parentRow.prevRow)
             {
-                PlatformBridgeDiscrete[] nxt = parentRow.prevRow.GetComponentsInChildren<PlatformBridgeDiscrete>();
-                if (nxt.Length > 0)
+                PlatformBridgeDiscrete[] prevBridges = parentRow.prevRow.GetComponentsInChildren<PlatformBridgeDiscrete>();
+                if (prevBridges.Length > 0)
                 {
                     Debug.LogWarning("USE COROUTINE MANAGER");
                     StartCoroutine(Timer.Start(OffsetTime, false, () =>
                     {
-                        for (int i = 0; i < nxt.Length; i++)
+                        for (int i = 0; i < prevBridges.Length; i++)
                         {
-                            nxt[i].StartRising(-1);
+                            prevBridges[i].StartRising(-1);
                         }
 
                     }));

@@ -61,10 +61,10 @@ public class PlatformButton : PlatformBase
         VisualUnpressedPos = Visual.transform.localPosition;
 
         Visual.transform.localPosition += new Vector3(0, -0.3f);
-        bool a = Action == ButtonAction.Activate;
+        bool activate = Action == ButtonAction.Activate;
         foreach (var platform in ActionPlatforms)
         {
-            if (a)
+            if (activate)
             {
                 platform.Activate();
             }

@@ -17,10 +17,10 @@ public class PlatformEraser : PlatformBase
         if (skip)
             return;
         skip = true;
-        var offsetRate = renderMaterial.mainTextureOffset + TileSpeed * Time.deltaTime;
-        offsetRate.x = Mathf.Repeat(offsetRate.x, 1);
-        offsetRate.y = Mathf.Repeat(offsetRate.y, 1);
-        renderMaterial.mainTextureOffset = offsetRate;
+        var offset = renderMaterial.mainTextureOffset + TileSpeed * Time.deltaTime;
+        offset.x = Mathf.Repeat(offset.x, 1);
+        offset.y = Mathf.Repeat(offset.y, 1);
+        renderMaterial.mainTextureOffset = offset;
     }
     void LateUpdate()
     {
