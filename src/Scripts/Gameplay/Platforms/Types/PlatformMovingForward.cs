@@ -39,8 +39,8 @@ public class PlatformMovingForward : PlatformMoving
     void Update()
     {
         if (StartRisingOnBecameVisible && render.isVisible)
-            foreach (PlatformMovingForward tmp in parentRow.GetComponentsInChildren<PlatformMovingForward>())
-                tmp.StartRising();
+            foreach (PlatformMovingForward platform in parentRow.GetComponentsInChildren<PlatformMovingForward>())
+                platform.StartRising();
     }
 
     protected override void Move(bool inverse = false)
@@ -158,14 +158,14 @@ public class PlatformMovingForward : PlatformMoving
             PlatformBase p = targetFlyingRow.Platforms[0];
             if (p)
             {
-                int a = transform.rotation.eulerAngles.z == 90 && transform.rotation.eulerAngles.y == 90 ? -1 : 1;
-                Vector3 offset = transform.rotation * new Vector3(0, a * .6f, 0);
+                int offsetSign = transform.rotation.eulerAngles.z == 90 && transform.rotation.eulerAngles.y == 90 ? -1 : 1;
+                Vector3 offset = transform.rotation * new Vector3(0, offsetSign * .6f, 0);
                 Vector3 dest = p.transform.position + offset;
-                Vector3 zz = transform.rotation * new Vector3(0, 1, 0);
-                zz.x = Mathf.Abs(zz.x);
-                zz.y = Mathf.Abs(zz.y);
-                zz.z = Mathf.Abs(zz.z);
-                transform.position += Vector3.Scale(dest - transform.position, zz);
+                Vector3 upAxis = transform.rotation * new Vector3(0, 1, 0);
+                upAxis.x = Mathf.Abs(upAxis.x);
+                upAxis.y = Mathf.Abs(upAxis.y);
+                upAxis.z = Mathf.Abs(upAxis.z);
+                transform.position += Vector3.Scale(dest - transform.position, upAxis);
             }
         }
     }

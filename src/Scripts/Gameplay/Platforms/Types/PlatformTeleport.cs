@@ -63,10 +63,10 @@ public class PlatformTeleport : PlatformBase
         {
             for (PlatformsRow row = parentRow; row != null; row = row.nextRow)
             {
-                PlatformTeleport ptpr = row.GetComponentInChildren<PlatformTeleport>();
-                if (ptpr != null && ptpr.IsExit)
+                PlatformTeleport teleport = row.GetComponentInChildren<PlatformTeleport>();
+                if (teleport != null && teleport.IsExit)
                 {
-                    pairedTp = ptpr;
+                    pairedTp = teleport;
                     break;
                 }
             }

@@ -48,14 +48,14 @@ public class PlatformTeleportSpawner : PlatformTeleport
             return;
         }
 
-        PlatformMoving go = ObjectsPool.Spawn(movingPrefab.gameObject, transform.position).GetComponent<PlatformMoving>();
+        PlatformMoving obstacle = ObjectsPool.Spawn(movingPrefab.gameObject, transform.position).GetComponent<PlatformMoving>();
         if (movingSpeed != 0)
-            go.Speed = movingSpeed;
-        go.transform.SetParent(parentRow.transform);
-        go.transform.localPosition += go.spawnOffest;
-        go.transform.localRotation = Quaternion.identity;
-        go.Init();
-        go.StartRising();
+            obstacle.Speed = movingSpeed;
+        obstacle.transform.SetParent(parentRow.transform);
+        obstacle.transform.localPosition += obstacle.spawnOffest;
+        obstacle.transform.localRotation = Quaternion.identity;
+        obstacle.Init();
+        obstacle.StartRising();
         ps.Play();
 
         if (outSoundClip)
