@@ -29,20 +29,20 @@ public class PlatformTeleportClone : PlatformTeleport
 
         for (int i = 0; i < CloneCount; i++)
         {
-            GameObject go = Instantiate(player.gameObject, pos, rot) as GameObject;
-            Player prefab = go.GetComponent<Player>();
-            prefab.level = player.level;
-            prefab.Reset();
-            prefab.MovingDirection = player.MovingDirection;
-            prefab.MoveToCol(Col, true, false, true);
-            prefab.DirChanged = player.DirChanged;
-            prefab.IsClone = true;
-            prefab.name = prefab.name + " " + i;
+            GameObject go = Instantiate(player.gameObject, pos, rot);
+            Player clone = go.GetComponent<Player>();
+            clone.level = player.level;
+            clone.Reset();
+            clone.MovingDirection = player.MovingDirection;
+            clone.MoveToCol(Col, true, false, true);
+            clone.DirChanged = player.DirChanged;
+            clone.IsClone = true;
+            clone.name = clone.name + " " + i;
 
-            GameController.Instance.playerClones.Add(prefab);
-            prefab.gameObject.SetActive(false);
+            GameController.Instance.playerClones.Add(clone);
+            clone.gameObject.SetActive(false);
 
-            clones[i] = prefab;
+            clones[i] = clone;
         }
 
         clonedCopies = 0;
