@@ -164,7 +164,7 @@ public class PlatformWave : Platform
                 t = DownPosDurationFirstTime;
             }
 
-            var startWave = w as PlatformWave;
+            var startWave = w;
             this.platformsStoped = 0;
             var waves = new System.Collections.Generic.List<PlatformWave>(5);
             while (w)

@@ -239,7 +239,7 @@ public class Platform : PlatformBase
 									}
 
 									if (CurrentHeightIndex == 0) {
-												riseSpeed = 0.2f * (float)targetIndex;
+												riseSpeed = 0.2f * targetIndex;
 												if (RiseOnStart) {
 															riseSpeed *= 0.4f;
 												}

@@ -530,7 +530,7 @@ public class PlatformBase : MonoBehaviour, IPooledObject {
 					return;
 				}
 
-				GameObject visual = Instantiate (vis, render.transform.position, render.transform.rotation) as GameObject;
+				GameObject visual = Instantiate (vis, render.transform.position, render.transform.rotation);
 				visual.transform.SetParent (transform);
 
 				var pool = visual.GetComponent<PooledObject> ();

@@ -38,7 +38,6 @@ public class PlatformJumpBonus : PlatformBase
         float distance = (startPos - destPos).magnitude;
         Vector3 g = GameController.Instance.deafultGravity * speedMultiplier;
         float magnitude = Mathf.Sqrt(distance * g.magnitude / Mathf.Sin(2 * Angle * Mathf.Deg2Rad));
-        Vector3 result = Quaternion.AngleAxis(Angle, Vector3.forward) * Vector3.right * magnitude;
-        return result;
+        return Quaternion.AngleAxis(Angle, Vector3.forward) * Vector3.right * magnitude;
     }
 }
