@@ -757,11 +757,11 @@ public class UIMenuController : MonoBehaviour
 
         if (popup_specialOffer.CanPopupBeShown())
         {
-            string stuff = PlayerPrefs.GetString("SPECIALPRICE", string.Empty); 
-            if (!stuff.Trim().Equals(string.Empty))
+            string specialPrice = PlayerPrefs.GetString("SPECIALPRICE", string.Empty); 
+            if (!specialPrice.Trim().Equals(string.Empty))
             {
-                Debug.Log("SETTING SPECIAL PRICE HERE:" + stuff);
-                popup_specialOffer.SetPriceText(stuff);
+                Debug.Log("SETTING SPECIAL PRICE HERE:" + specialPrice);
+                popup_specialOffer.SetPriceText(specialPrice);
             }
 
             btn_show_special.gameObject.SetActive(true);
