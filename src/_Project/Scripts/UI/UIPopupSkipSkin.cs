@@ -47,8 +47,7 @@ public class UIPopupSkipSkin : UIPopup
 			return;
 		}
 			
-		var ados_showed = AdsController.Instance.IsRewardedVideoAviable();
-		if (!ados_showed)
+		if (!AdsController.Instance.IsRewardedVideoAviable())
 		{
 			return;
 		}
