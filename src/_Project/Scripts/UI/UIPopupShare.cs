@@ -11,10 +11,10 @@ public class UIPopupShare : UIPopup
         Show(onClose);
 
         var srcRect = img_share_preview_raw.GetComponent<RectTransform>();
-        float point2 = ((float)sprShare.width / (float)sprShare.height) / (srcRect.sizeDelta.x / srcRect.sizeDelta.y);
+        float uvHeight = ((float)sprShare.width / sprShare.height) / (srcRect.sizeDelta.x / srcRect.sizeDelta.y);
 
         img_share_preview_raw.texture = (sprShare);
-        img_share_preview_raw.uvRect = new Rect(0, 0.2f, 1, point2);
+        img_share_preview_raw.uvRect = new Rect(0, 0.2f, 1, uvHeight);
     }
 
     
