@@ -34,8 +34,7 @@ public class UILevelComplete : MonoBehaviour {
     initialized = true;
 
     lbl_skinname.text = skin.Label;
-    var temp = lbl_skinname.GetComponent<LocalizedText>();
-    temp.ChangeKey("lbl_skin_" + skin.name, true);
+    lbl_skinname.GetComponent<LocalizedText>().ChangeKey("lbl_skin_" + skin.name, true);
 
     if (CurSkinView)
       Destroy(CurSkinView.gameObject);
