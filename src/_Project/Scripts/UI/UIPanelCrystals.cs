@@ -10,7 +10,7 @@ public class UIPanelCrystals : MonoBehaviour
 	public ParticleSystem psCrystal;
 	int waitingUnlocks;
     int unlockedBefore;
-    int unlocksStatIndex;
+    int nextUnlockIndex;
     public bool NotifyEnabled;
     Action callback;
     public AudioClip[] Sounds;
@@ -20,9 +20,9 @@ public class UIPanelCrystals : MonoBehaviour
 	{
 		for (int i = 0; i < Crystals.Length; i++)
 		{
-			var a = Crystals[i].GetComponent<UIAnimationCrystalProxy>();
-			if (a != null)
-				a.index = i;
+			var proxy = Crystals[i].GetComponent<UIAnimationCrystalProxy>();
+			if (proxy != null)
+				proxy.index = i;
 		}
 	}
 
@@ -42,7 +42,7 @@ public class UIPanelCrystals : MonoBehaviour
         unlockedBefore = (int)_skin.CollectedCrystalsMax - waitingUnlocks;
         _skin.CollectedCrystalsBefore = _skin.CollectedCrystalsMax;
 
-        unlocksStatIndex = unlockedBefore;
+        nextUnlockIndex = unlockedBefore;
         var max = GameController.Instance.skinsController.CrystalsCountPerLevel;
         for (int i = 0; i < max; i++)
         {
@@ -74,11 +74,11 @@ public class UIPanelCrystals : MonoBehaviour
 			return;
 		}
 
-		Crystals[unlocksStatIndex].GetComponent<Animator>().Play("CrystalUnlock", 0, 0);
-        if (Sounds != null && Sounds.Length > unlocksStatIndex)
-            SfxController.PlaySound(Sounds[unlocksStatIndex], audioSrc);
+		Crystals[nextUnlockIndex].GetComponent<Animator>().Play("CrystalUnlock", 0, 0);
+        if (Sounds != null && Sounds.Length > nextUnlockIndex)
+            SfxController.PlaySound(Sounds[nextUnlockIndex], audioSrc);
         waitingUnlocks--;
-        unlocksStatIndex++;
+        nextUnlockIndex++;
     }
 
     public void PlayUnlockParticleEffect(int index)
