@@ -176,8 +176,7 @@ public class SwipeControl : MonoBehaviour {
           mouseStartArea = 1;
         }
       }
-      Vector3 temp = Camera.main.ScreenToWorldPoint(matrixMousePos);
-      tPos = temp;
+      tPos = Camera.main.ScreenToWorldPoint(matrixMousePos);
 
       if (mouseStartArea == 1)
       {
@@ -257,7 +256,7 @@ public class SwipeControl : MonoBehaviour {
 
     if (!touched)
     {
-      smoothValue = Mathf.SmoothDamp(smoothValue, (float)currentValue, ref xVelocity, 0.3f, maxSpeed, Time.realtimeSinceStartup - realtimeStamp);
+      smoothValue = Mathf.SmoothDamp(smoothValue, currentValue, ref xVelocity, 0.3f, maxSpeed, Time.realtimeSinceStartup - realtimeStamp);
     }
 
     realtimeStamp = Time.realtimeSinceStartup;
