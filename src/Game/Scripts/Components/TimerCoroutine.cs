@@ -14,8 +14,7 @@ public class CoroutineManager : MonoBehaviour
 	}
 
 	public static Coroutine Create(IEnumerator routine) {
-		var coroutine = _instance.StartCoroutine(routine);
-		return coroutine;
+		return _instance.StartCoroutine(routine);
 	}
 
 	public static void StopAll() {
