@@ -58,8 +58,7 @@ public class UICollection : MonoBehaviour
 
 		for (int i = 0; i < pages.Length; i++)
 		{
-			Vector3 newVector3 = pages[i].transform.localPosition;
-			newVector3 = Vector3.zero;
+			Vector3 newVector3 = Vector3.zero;
 			newVector3.x = minXPos + i * (xDist * swipeSmoothFactor) - swipeCtrl.smoothValue * swipeSmoothFactor * xDist;
 
 			pagination[i].transform.localScale = DefaultPaginationScale + Vector3.one * (1f - Mathf.Clamp(Mathf.Abs(i - swipeCtrl.smoothValue), 0f, 1f));
@@ -355,7 +354,7 @@ public class UICollection : MonoBehaviour
 		PageFirstSkinPos.x = -(PageWidth - 1) * SkinInPageDistance / 2f;
 		PageFirstSkinPos.y = (PageHeight - 1) * SkinInPageDistance / 2f;
 
-		int pagesCount = Mathf.CeilToInt((float)skins.Length / (float)(PageWidth * PageHeight));
+		int pagesCount = Mathf.CeilToInt((float)skins.Length / (PageWidth * PageHeight));
 		pages = new GameObject[pagesCount];
 		Vector3 pagePos = Vector3.zero;
 		PageDistance = PageWidth * SkinInPageDistance;
