@@ -577,9 +577,9 @@ public class UICollection : MonoBehaviour
 				float.TryParse(dev_set.Find("ed_max_speed").GetComponent<InputField>().text, out swipeCtrl.maxSpeed);
 				float.TryParse(dev_set.Find("ed_kLen").GetComponent<InputField>().text, out swipeCtrl.kLen);
 				float.TryParse(dev_set.Find("ed_kVel").GetComponent<InputField>().text, out swipeCtrl.kVel);
-				int ma = -1;
-				int.TryParse(dev_set.Find("ed_lastMouseDataSize").GetComponent<InputField>().text, out ma);
-				swipeCtrl.LastMouseDataSize = ma;
+				int mouseDataSize = -1;
+				int.TryParse(dev_set.Find("ed_lastMouseDataSize").GetComponent<InputField>().text, out mouseDataSize);
+				swipeCtrl.LastMouseDataSize = mouseDataSize;
 			}
 	}
 
