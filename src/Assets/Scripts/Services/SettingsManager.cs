@@ -8,7 +8,7 @@ public class SettingsManager
 
   Dictionary<string, KeyValuePair<object, string>> props = new Dictionary<string, KeyValuePair<object, string>>();
 
-  public void AddParameter(string inputName, object obj, string atr)
+  public void AddParameter(string inputName, object obj, string fieldName)
   {
     if (inputName.StartsWith("ed_"))
       inputName = inputName.Substring(3);
@@ -16,8 +16,8 @@ public class SettingsManager
     GameObject inputField = GameObject.Find("ed_" + inputName);
     if (inputField)
     {
-      props.Add(inputName, new KeyValuePair<object, string>(obj, atr));
-      SettingsStorage._[inputName] = obj.GetType().GetField(atr).GetValue(obj);
+      props.Add(inputName, new KeyValuePair<object, string>(obj, fieldName));
+      SettingsStorage._[inputName] = obj.GetType().GetField(fieldName).GetValue(obj);
     }
     else
     {
