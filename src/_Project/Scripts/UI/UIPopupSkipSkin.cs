@@ -47,7 +47,8 @@ public class UIPopupSkipSkin : UIPopup
 			return;
 		}
 			
-		if (!AdsController.Instance.IsRewardedVideoAviable())
+		var ados_showed = AdsController.Instance.IsRewardedVideoAviable();
+		if (!ados_showed)
 		{
 			return;
 		}
