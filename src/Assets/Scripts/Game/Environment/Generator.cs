@@ -291,7 +291,7 @@ public class Generator : MonoBehaviour
 
 		OnScoreChange(0);
 
-        barrierMinGap = (int)SettingsStorage.@_["spawn_min_gap"];
+        barrierMinGap = (int)SettingsStorage._["spawn_min_gap"];
 
 		generatedInTheSameCol = 0;
 		lastGeneratedColIndex = -1;
@@ -461,7 +461,7 @@ public class Generator : MonoBehaviour
                 for (int i = 0; i < ColsInARow; i++)
                 {
                     lastRows[0][i] = (emptyRowsLeft > 0) ? 0 : PLATFORM_BLOCK_INDEX;
-                    debugMessages[0][i] = currentBlockConfig.name.ToString();
+                    debugMessages[0][i] = currentBlockConfig.name;
 
                     sum[i]++;
                     sumRow++;
